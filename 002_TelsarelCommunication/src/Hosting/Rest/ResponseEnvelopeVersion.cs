@@ -1,0 +1,11 @@
+namespace Telsarel.Communication.Hosting.Rest
+{
+    /// <summary>
+    /// V1 is the default value (0).
+    /// </summary>
+    public enum ResponseEnvelopeVersion
+    {
+        V1,
+        V2
+    }
+}

@@ -1,0 +1,8 @@
+namespace Telsarel.Fortress.Libraries
+{
+    public enum BusinessEntityTypeEnum
+    {
+        Merchant = 1,
+        OrganizationUnit = 2
+    }
+}

@@ -1,0 +1,7 @@
+namespace Telsarel.Services.Welbetor.Libraries.Entities.TaskInstructions
+{
+    public class SetOfflineInstructions : TaskInstructionsBase
+    {
+        public string OfflineTime { get; set; }
+    }
+}
