@@ -5,7 +5,6 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Messaging;
 using Telsarel.Libraries.Collections;
 using Telsarel.Libraries.ServerErrors;
-using System.Linq.Dynamic;
 using System.Runtime.CompilerServices;
 using Telsarel.Libraries.Logging;
 

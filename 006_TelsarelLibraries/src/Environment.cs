@@ -8,6 +8,8 @@ namespace Telsarel.Libraries
     [Flags]
     public enum Environment
     {
+        Undefined = 0,
+
         /// <summary>
         /// Flags values: the first three are single bits and can be combined with |, for example
         /// Development | Test = 3.
@@ -17,11 +19,11 @@ namespace Telsarel.Libraries
         Production = 4,
         /// <summary>
         /// These values are not single bits: 10 has the bits of Test (2) and 8, 18 has Test and 16,
-        /// 36 has Production (4) and 32, so HasFlag(Test) is true for Warthog and Trailerhood.
+        /// 34 has Test and 32, so HasFlag(Test) is true for Warthog, Trailerhood and Certify.
         /// </summary>
         Warthog = 10,        
         Trailerhood = 18,          
-        Certify = 36
+        Certify = 34
     }
 
     /// <summary>

@@ -53,7 +53,7 @@ namespace Telsarel.ConsoleApps
         /// </summary>
         /// <param name="equivalentKeys"></param>
         /// <returns></returns>
-        public bool HasKey(string[] equivalentKeys)
+        public bool HasKey(params string[] equivalentKeys)
         {
             foreach (var key in equivalentKeys)
             {
@@ -84,7 +84,7 @@ namespace Telsarel.ConsoleApps
         /// </summary>
         /// <param name="equivalentKeys"></param>
         /// <returns></returns>
-        public List<string> GetValue(string[] equivalentKeys)
+        public List<string> GetValue(params string[] equivalentKeys)
         {
             // Counting matches, rather than returning on the first one, lets the method detect
             // when two equivalent spellings were both supplied.

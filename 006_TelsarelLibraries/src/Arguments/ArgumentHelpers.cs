@@ -1,6 +1,7 @@
 using System;
 
 using Telsarel.Libraries.Mapping;
+using Telsarel.Libraries.Types;
 
 namespace Telsarel.Libraries.Arguments
 {

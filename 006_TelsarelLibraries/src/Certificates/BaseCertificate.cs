@@ -105,7 +105,7 @@ namespace Telsarel.Libraries.Certificates
         /// Entries may be split by ";" or by Environment.NewLine, which is "\r\n" on Windows, so a
         /// bare "\n" does not split them.
         /// </summary>
-        private static readonly string[] SanNamesSeparatorList = new string[] { ";", Environment.NewLine };
+        private static readonly string[] SanNamesSeparatorList = new string[] { ";", System.Environment.NewLine };
         [DataMember]
         public string SanDnsNames
         {

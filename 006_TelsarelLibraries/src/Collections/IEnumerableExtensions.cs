@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
+using System.Linq.Dynamic.Core.Exceptions;
 using System.Text.RegularExpressions;
 
 namespace Telsarel.Libraries.Collections
@@ -58,7 +59,7 @@ namespace Telsarel.Libraries.Collections
                 var sortDirection = parameters.SortOrder == SortOrder.Descending ? "desc" : "asc";
                 try
                 {
-                    list = list.OrderBy(
+                    list = list.AsQueryable().OrderBy(
                         $"{parameters.SortColumn} {sortDirection}");
                 }
                 catch (ParseException pe)

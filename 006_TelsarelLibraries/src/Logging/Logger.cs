@@ -2,6 +2,7 @@ using log4net;
 using log4net.Core;
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using log4net.Util;
@@ -415,6 +416,14 @@ namespace Telsarel.Libraries.Logging
             }
             catch (Exception)
             {
+            }
+        }
+
+        public void CloseFile()
+        {
+            foreach (var appender in _logger.Logger.Repository.GetAppenders().OfType<log4net.Appender.FileAppender>())
+            {
+                appender.Close();
             }
         }
     }

@@ -118,7 +118,7 @@ namespace Telsarel.Libraries.Logging
                 // instances ignore their pattern, filename and appendToFile arguments.
                 if (RepoExists(repositoryName) == false)
                 {
-                    this._logRepository = LogManager.CreateRepository(repositoryName);
+                    this._logRepository = log4net.LogManager.CreateRepository(repositoryName);
                     this._fileAppender = new FileAppender();
                     this._fileAppender.Layout = new log4net.Layout.PatternLayout(pattern);
                     this._fileAppender.File = filename;
@@ -129,7 +129,7 @@ namespace Telsarel.Libraries.Logging
                 }
                 else
                 {
-                    this._logRepository = LogManager.GetRepository(repositoryName);
+                    this._logRepository = log4net.LogManager.GetRepository(repositoryName);
                     // Reuses the first appender of the existing repository and casts it to
                     // FileAppender.
                     this._fileAppender = (FileAppender)this._logRepository.GetAppenders()[0];
@@ -137,7 +137,7 @@ namespace Telsarel.Libraries.Logging
             }
             // Each instance takes its own named logger, and all loggers in one repository write
             // through the shared appender.
-            this._logger = LogManager.GetLogger(repositoryName, loggerName);
+            this._logger = log4net.LogManager.GetLogger(repositoryName, loggerName);
         }
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace Telsarel.Libraries.Logging
 
         private static bool RepoExists(string repositoryName)
         {
-            return LogManager.GetAllRepositories().Any(r => r.Name == repositoryName);
+            return log4net.LogManager.GetAllRepositories().Any(r => r.Name == repositoryName);
         }
 
         #region ILog Functions
@@ -439,5 +439,12 @@ namespace Telsarel.Libraries.Logging
             }
         }
 
+        /// <summary>
+        /// Closes the file of the repository's appender; an instance that wraps a given logger has none.
+        /// </summary>
+        public void CloseFile()
+        {
+            this._fileAppender?.Close();
+        }
     }
 }

@@ -8,6 +8,7 @@ namespace Telsarel.Libraries.Monitoring
     using System.Linq;
     using System.Reflection;
     using System.Threading;
+    using Environment = Telsarel.Libraries.Environment;
 
     /// <summary>
     /// Samples configured performance counters for this process on one background thread and logs

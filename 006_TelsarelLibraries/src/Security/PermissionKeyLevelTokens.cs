@@ -55,10 +55,7 @@ namespace Telsarel.Libraries.Security
         public const string Welbetor_GrantUtgServiceActions = "Welbetor:UtgServiceActions.Grant";
         public const string Welbetor_GrantUtgServiceGuidExport = "Welbetor:UtgServiceGuidExport.Grant";
         public const string Welbetor_GrantUtgConfigurations = "Welbetor:UtgConfigurations.Grant";
-        /// <summary>
-        /// This value equals Welbetor_GrantUtgConfigurations, so both names check the same key.
-        /// </summary>
-        public const string Welbetor_GrantUtgInstallations = "Welbetor:UtgConfigurations.Grant";
+        public const string Welbetor_GrantUtgInstallations = "Welbetor:UtgInstallations.Grant";
         public const string Welbetor_GrantDevices = "Welbetor:Devices.Grant";
         public const string Welbetor_GrantDeviceConfigurations = "Welbetor:DeviceConfigurations.Grant";
         public const string Welbetor_GrantDeviceForms = "Welbetor:DeviceForms.Grant";

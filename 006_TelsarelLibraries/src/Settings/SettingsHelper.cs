@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Configuration;
 using Telsarel.Libraries.Encryption;
+using RSA = Telsarel.Libraries.Encryption.RSA;
 using System.Collections.Generic;
 using System.Security.AccessControl;
 using System.Security.Principal;

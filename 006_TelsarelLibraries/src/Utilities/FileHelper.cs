@@ -495,7 +495,7 @@ namespace Telsarel.Libraries.Utilities
                     waitTimeMs += waitIntervalMs;
                 }
 
-                if (waitTimeMs > waitTimeoutMs)
+                if (!Directory.Exists(directoryName))
                 {
                     Logger.Info($"Directory creation of {directoryName} timed out after {waitTimeoutMs}ms.");
                     success = false;

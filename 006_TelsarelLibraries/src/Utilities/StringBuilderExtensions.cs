@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Web;
-using Ganss.XSS;
+using Ganss.Xss;
 using Newtonsoft.Json;
 using Telsarel.Libraries.Logging;
 

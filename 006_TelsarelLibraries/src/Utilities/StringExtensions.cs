@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
-using Ganss.XSS;
+using Ganss.Xss;
 using Newtonsoft.Json;
 using Telsarel.Libraries.Logging;
 
