@@ -6,8 +6,6 @@ using System.Threading.Tasks;
 using Telsarel.Communication.Connections.PacketStack;
 using Telsarel.Communication.Events;
 using Telsarel.Communication.Messaging;
-using Telsarel.Libraries.Core;
-using Telsarel.Libraries.Core.Extensions;
 using Telsarel.Libraries.Logging;
 
 namespace Telsarel.Communication.Connections {
@@ -285,6 +283,13 @@ namespace Telsarel.Communication.Connections {
         }
 
         /// <summary>
+        /// Blocking form of <see cref="AcceptConnectionAsync"/>.
+        /// </summary>
+        public override Connection AcceptConnection(PacketStackSettings packetStackSettings) {
+            return AcceptConnectionAsync(packetStackSettings).GetAwaiter().GetResult();
+        }
+
+        /// <summary>
         /// Called by the listener to wait for a connection and then produce a new Connection when one has been received.
         /// </summary>
         /// <param name="packetStackSettings">a <see cref="PacketStackSettings"/> to configure the internal packet stack's</param>
@@ -377,6 +382,13 @@ namespace Telsarel.Communication.Connections {
             } finally {
                 Logger.Info("Leaving AcceptConnectionAsync");
             }
+        }
+
+        /// <summary>
+        /// Blocking form of <see cref="ConnectAsync"/>.
+        /// </summary>
+        public override void Connect(string address, string port) {
+            ConnectAsync(address, port).GetAwaiter().GetResult();
         }
 
         public override async Task ConnectAsync(string address, string port) {

@@ -10,6 +10,7 @@ namespace Telsarel.Communication.Endpoints
     public enum ConnectionStatus
     {
         Created = 8,
+        Startup = 16,
         Listening = 64,
         Connected = 512,
         Connecting = 1024,

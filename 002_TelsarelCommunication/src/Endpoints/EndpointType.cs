@@ -11,6 +11,10 @@ namespace Telsarel.Communication.Endpoints
         [EnumMember]
         Requestor,
         [EnumMember]
-        Responder
+        Responder,
+        /// <summary>
+        /// The end that initiates requests and receives their responses: another name for Requestor.
+        /// </summary>
+        Initiator = Requestor
     }
 }

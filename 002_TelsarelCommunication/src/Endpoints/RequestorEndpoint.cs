@@ -1,5 +1,4 @@
 using Telsarel.Communication.Connections;
-using Telsarel.Communication.Connections.PacketStack.PacketTypes;
 using Telsarel.Communication.Endpoints.Balancers;
 using Telsarel.Communication.Events;
 using Telsarel.Communication.Messaging;

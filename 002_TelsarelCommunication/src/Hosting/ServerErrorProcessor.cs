@@ -4,7 +4,6 @@ using Telsarel.Communication.Endpoints;
 using Telsarel.Communication.Messaging;
 using Telsarel.Communication.Messaging.Serializers;
 using Telsarel.Libraries;
-using Telsarel.Libraries.ErrorHandling;
 using Telsarel.Libraries.Logging;
 using Telsarel.Libraries.ServerErrors;
 using System;

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Telsarel.Libraries.ErrorHandling;
 
 namespace Telsarel.Communication.Hosting {
 	/// <summary>

@@ -1446,7 +1446,7 @@ namespace Telsarel.Communication.Hosting
                             };
                             Message failureResponse = m.CreateResponse ();
                             FaultException <ServiceFault> ve = new FaultException <ServiceFault> ( veFault );
-                            this.HandleServiceException ( methodName , failureResponse , ve );
+                            HandleServiceException ( methodName , failureResponse , ve );
 
                             // We got an invalid request message. Send the response back to the requestor explaining the request is bad.
                             // Don't process upstream.

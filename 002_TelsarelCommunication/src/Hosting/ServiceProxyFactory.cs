@@ -12,12 +12,12 @@ using Telsarel.Communication.Hosting.Monitoring;
 using Telsarel.Communication.Messaging;
 using Telsarel.Communication.Messaging.Serializers;
 using Telsarel.Libraries;
+using Telsarel.Libraries.Caching;
 using Telsarel.Libraries.Logging;
 using Telsarel.Libraries.Monitoring;
 using Telsarel.Libraries.Reflection;
 using Telsarel.Libraries.Validation;
 using LogManager = Telsarel.Libraries.Logging.LogManager;
-using OperationContext = Telsarel.Communication.Hosting.OperationContext.OperationContext;
 
 namespace Telsarel.Communication.Hosting
 {
@@ -26,6 +26,11 @@ namespace Telsarel.Communication.Hosting
     public class ServiceProxyFactory
     {
         private static readonly ILog Logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        /// <summary>
+        /// Results of methods named cacheable in the settings (see CacheableMethod).
+        /// </summary>
+        private static readonly MethodCache Cache = new MethodCache();
 
         public const string RESPONDER_REFERENCE_ASSEMBLY_NAME =
             "Telsarel.Communication.DynamicProxies.Proxies, Version=1.0.0.0, Culture=en-US, PublicKeyToken=null";
@@ -770,7 +775,7 @@ namespace Telsarel.Communication.Hosting
                     // Try to find a cureent, pre-existing cacheable record in the cache.
 
                     cacheableMethod =
-                        BayonetCache.Current.GetCacheableMethod(serviceInterface, methodName);
+                        CacheableMethod.GetCacheableMethod(serviceInterface, methodName);
                 }
                 catch (Exception e)
                 {
@@ -806,7 +811,7 @@ namespace Telsarel.Communication.Hosting
 
                         // The cache key combines the interface, the method and the parameter
                         // tuples.
-                        var cachedResult = BayonetCache.Current.GetFromCache(serviceInterface, methodName, parameters);
+                        var cachedResult = Cache.GetFromCache(serviceInterface, methodName, ToCacheParameters(parameters));
 
 
 
@@ -889,7 +894,7 @@ namespace Telsarel.Communication.Hosting
                     {
                         // Errors while storing are logged only. The caller still gets the result
                         // it fetched.
-                        BayonetCache.Current.AddToCache(serviceInterface, methodName, parameters, result,
+                        Cache.AddToCache(serviceInterface, methodName, ToCacheParameters(parameters), result,
                             cacheableMethod.CacheTimeout);
                     }
                     catch (Exception e)
@@ -1185,6 +1190,12 @@ namespace Telsarel.Communication.Hosting
             var serializedParameterValue = parameter.Item2 == null ? null : Serialize(parameter.Item2);
 
             parametersDictionary.Add(parameterName, serializedParameterValue);
+        }
+
+
+        private static (string key, dynamic value)[] ToCacheParameters(Tuple<string, object>[] parameters)
+        {
+            return parameters.Select(p => (p.Item1, p.Item2)).ToArray();
         }
 
 

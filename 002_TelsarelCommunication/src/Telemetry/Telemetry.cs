@@ -2,7 +2,6 @@ using log4net;
 using log4net.Appender;
 using log4net.Repository.Hierarchy;
 using Newtonsoft.Json;
-using Telsarel.Communication.Properties;
 using Telsarel.Communication.Telemetry.Messages;
 using Telsarel.Communication.Utils;
 using Telsarel.Libraries.Dates;
@@ -20,6 +19,7 @@ using System.Runtime.Remoting.Messaging;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using LogManager = Telsarel.Libraries.Logging.LogManager;
 
 namespace Telsarel.Communication.Telemetry
 {
@@ -213,7 +213,7 @@ namespace Telsarel.Communication.Telemetry
                     // this module, thus allowing it to take advantage of the entire logger heirarchy.
                     SafeLogInfo("Injecting the Bayonet TelemetryAppender.");
                     var telemetryAppender = new TelemetryAppender();
-                    ((Hierarchy)LogManager.GetRepository()).Root.AddAppender(telemetryAppender);
+                    ((Hierarchy)log4net.LogManager.GetRepository()).Root.AddAppender(telemetryAppender);
                     _appenderConfigured = true;
                 }
                 else

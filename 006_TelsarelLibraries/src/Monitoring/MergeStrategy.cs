@@ -15,6 +15,26 @@ namespace Telsarel.Libraries.Monitoring
         AllRequired = 1 << 1,
         AtLeastOneRequired = 1 << 2,
         Homogenous = 1 << 3,
-        Heterogenous = 1 << 4
+        Heterogenous = 1 << 4,
+
+        /// <summary>
+        /// Alternatives: functional while any one is; the redundancy counts the functional ones.
+        /// </summary>
+        Functional = Homogenous | AtLeastOneRequired,
+
+        /// <summary>
+        /// As functional as the weakest sibling: all are required and the lowest redundancy wins.
+        /// </summary>
+        ForceLowestFunctionality = Heterogenous | AllRequired,
+
+        /// <summary>
+        /// Functional alternatives; degraded only as redundancy drops; latency of the fastest.
+        /// </summary>
+        DegradedWhenMinRedundency_MinimumResponseTime = Functional | 1 << 5,
+
+        /// <summary>
+        /// All required; any degraded sibling degrades the whole; latency of the slowest.
+        /// </summary>
+        DegradedWhenAnyDegraded_MaximumResponseTime = ForceLowestFunctionality | 1 << 6
     }
 }

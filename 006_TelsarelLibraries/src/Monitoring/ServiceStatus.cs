@@ -330,6 +330,16 @@ namespace Telsarel.Libraries.Monitoring
                 throw new ArgumentException(paramName: nameof(mergeStrategy), message: "The merge strategy does not contain a flag indicating whether siblings are AllRequired to be functional or AtLeastOne.");
             }
 
+            // The response time strategies take the fastest or the slowest functional sibling.
+            if (atLeastOneDownstreamIsFunctional && mergeStrategy.HasFlag(MergeStrategy.DegradedWhenMinRedundency_MinimumResponseTime))
+            {
+                status.RequestLatency = status.MinDownstreamRequestLatency;
+            }
+            else if (atLeastOneDownstreamIsFunctional && mergeStrategy.HasFlag(MergeStrategy.DegradedWhenAnyDegraded_MaximumResponseTime))
+            {
+                status.RequestLatency = status.MaxDownstreamRequestLatency;
+            }
+
             // This ensures we don't get a divide by zero exception if we weren't given any siblings.
             if (status.MinimumRedundancy > 0)
             {

@@ -1,6 +1,5 @@
 using Telsarel.Communication.Events;
 using Telsarel.Communication.Messaging;
-using Telsarel.Libraries.ErrorHandling;
 using Telsarel.Libraries.Logging;
 using Telsarel.Libraries.ServerErrors;
 using System;

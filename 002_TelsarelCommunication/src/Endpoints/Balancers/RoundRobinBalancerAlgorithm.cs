@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Telsarel.Libraries.ErrorHandling;
 
 namespace Telsarel.Communication.Endpoints.Balancers {
 	/// <summary>

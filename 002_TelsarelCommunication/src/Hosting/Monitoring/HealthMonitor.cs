@@ -619,7 +619,7 @@ namespace Telsarel.Communication.Hosting.Monitoring
                                             Logger.Info($"Found a living proxy to get status for. Proxy Hash: {proxyHash}");
                                             var localtime = Stopwatch.StartNew();
                                             // this is the ServiceProxyFactory
-                                            var specifiedProxyStatus = Communication.Hosting.Monitoring.ServiceProxyFactory.GetProxyHealthStatus(sr.Item1, visitedNodes, proxy);
+                                            var specifiedProxyStatus = Communication.Hosting.ServiceProxyFactory.GetProxyHealthStatus(sr.Item1, visitedNodes, proxy);
                                             var responseLatency = localtime.ElapsedMilliseconds;
                                             Logger.Info($"Received status response. Proxy Hash: {proxyHash}, Latency: {responseLatency}");
 

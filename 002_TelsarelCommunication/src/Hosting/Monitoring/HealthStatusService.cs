@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.ServiceModel;
 using Telsarel.Communication.Hosting.Exceptions;
-using Telsarel.Libraries.HttpCommunication;
 using Telsarel.Libraries.Logging;
 using Telsarel.Libraries.Monitoring;
  
