@@ -72,11 +72,9 @@ namespace Telsarel.Communication.Messaging
 			var responseToSend = desiredResponse.Clone(); // This is necessary because of a funny problem where this messages message headers get applied to the response as soon as the response is constructed, thus having the HasHeader() omfe operator routing to the FindRespondingMessageCallbackMapping() always thinking that this message is a response even when it is actually being sent back to the source as a request (Before the callback runs AddHeader("IS_RESPONSE") we may already have tried sending the message back and having it still in this state)
             responseToSend.RespondingTo = Id;
 
-			// This checks and tags desiredResponse, not the returned clone, so the clone carries
-			// IS_RESPONSE only if desiredResponse already had it before this call.
-			if (desiredResponse.HasHeader("IS_RESPONSE") == false)
+			if (responseToSend.HasHeader("IS_RESPONSE") == false)
 			{
-				desiredResponse.AddHeader("IS_RESPONSE");
+				responseToSend.AddHeader("IS_RESPONSE");
 			}
 
 			return responseToSend;

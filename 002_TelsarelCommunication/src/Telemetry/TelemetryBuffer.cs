@@ -1260,11 +1260,6 @@ namespace Telsarel.Communication.Telemetry
             }
         }
 
-        /// <summary>
-        /// Content also reads this property while building section 030. That read fills
-        /// _StartTimeStamp, so section 024 is included from the next render of the same instance
-        /// onward.
-        /// </summary>
         public DateTime StartTimeStamp
         {
             get
@@ -1887,7 +1882,6 @@ namespace Telsarel.Communication.Telemetry
 
         /// <summary>
         /// Defaults to the current converted time when unset, and assigning it marks section 030.
-        /// The 030 section writes StartTimeStamp in its date slot, not this value.
         /// </summary>
         public DateTime TerminalRevisionStamp
         {
@@ -2679,10 +2673,8 @@ namespace Telsarel.Communication.Telemetry
 
                 if (Used014)
                 {
-                    // The tag written here is "013", the same tag section 013 uses. A receiver
-                    // must tell the two apart by field length or position.
                     content.Append(FS);
-                    content.Append("013");
+                    content.Append("014");
                     content.Append(ZippedName.PadRight(64, ' ').Substring(0, 64));
                     content.Append(DataSizeInKB.ToString().PadLeft(8, '0').Substring(0, 8));
                     content.Append(DataSpaceAvailableInKB.ToString().PadLeft(8, '0').Substring(0, 8));
@@ -2837,9 +2829,7 @@ namespace Telsarel.Communication.Telemetry
                     content.Append(FS);
                     content.Append("030");
                     content.Append(ApiTID.PadRight(32, ' ').Substring(0, 32));
-                    // This slot takes StartTimeStamp, so reading it here also fills that field
-                    // when it was unset.
-                    content.Append(StartTimeStamp.ToString("yyyyMMddHHmmss"));
+                    content.Append(TerminalRevisionStamp.ToString("yyyyMMddHHmmss"));
                     // Appended without padding, so the serial runs to the next FS or ETX.
                     content.Append(DeviceSerialNumber);
                 }
