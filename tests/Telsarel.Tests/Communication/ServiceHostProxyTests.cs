@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
 using Telsarel.Communication.Endpoints;
 using Telsarel.Communication.Hosting;
+using Telsarel.Communication.Hosting.Monitoring;
 using Telsarel.Communication.Hosting.OperationContext;
 using Telsarel.Communication.Hosting.Security;
+using Telsarel.Libraries;
+using Telsarel.Libraries.ServerErrors;
 using Xunit;
 
 namespace Telsarel.Tests.Communication
@@ -14,6 +18,8 @@ namespace Telsarel.Tests.Communication
     public interface IGreeter
     {
         string Greet(string name);
+
+        void Warn(string text);
     }
 
     public class Greeter : IGreeter
@@ -26,42 +32,89 @@ namespace Telsarel.Tests.Communication
             return "Hello " + name;
         }
 
+        [Authentication(allowAnonymous: true)]
+        public void Warn(string text)
+        {
+            CallContextManager.TrySetServerError(new ErrorCode { Component = Components.Welbetor, Code = 7 }, text);
+        }
+
         public bool IsCallerKnown()
         {
             return BayonetOperationContext.Current.Request.GetAuthenticationToken() == KnownToken;
         }
     }
 
-    public class ServiceHostProxyTests
+    /// <summary>
+    /// A ServiceHost&lt;Greeter&gt; connected to a requestor endpoint on 127.0.0.1, and a proxy to it.
+    /// </summary>
+    public sealed class GreeterHostFixture : IDisposable
     {
-        [Fact]
-        public async Task Proxy_calls_hosted_service_and_host_checks_authentication()
+        public readonly RequestorEndpoint Requestor;
+        public readonly ServiceHost<Greeter> Host;
+        public readonly IGreeter Greeter;
+
+        public GreeterHostFixture()
         {
             SigningCertificate.Install();
             var port = SigningCertificate.FreePort();
-            var requestor = new RequestorEndpoint("127.0.0.1", port, new List<string> { "GREETER_CLIENT" }, "greeter client");
+            Requestor = new RequestorEndpoint("127.0.0.1", port, new List<string> { "GREETER_CLIENT" }, "greeter client");
             var connected = new ManualResetEventSlim();
-            requestor.ProxyConnected += (s, a) => connected.Set();
-            requestor.Listen();
-            var host = new ServiceHost<Greeter>(typeof(IGreeter), new List<Uri> { new Uri("tcp://127.0.0.1:" + port) }, null, "greeter", "1.0.0");
-            try
+            Requestor.ProxyConnected += (s, a) => connected.Set();
+            Requestor.Listen();
+            Host = new ServiceHost<Greeter>(typeof(IGreeter), new List<Uri> { new Uri("tcp://127.0.0.1:" + port) }, null, "greeter", "1.0.0");
+            Host.Open();
+            if (!connected.Wait(30000))
             {
-                host.Open();
-                Assert.True(connected.Wait(30000), "the service host never connected");
-                var greeter = new ServiceProxyFactory(requestor).CreateProxy<IGreeter>();
-
-                BayonetOperationContext.SetRequestAuthenticationToken(Greeter.KnownToken);
-                Assert.Equal("Hello Ann", greeter.Greet("Ann"));
-
-                BayonetOperationContext.SetRequestAuthenticationToken(Guid.NewGuid());
-                var refused = Assert.Throws<FaultException<ServiceFault>>(() => greeter.Greet("Bob"));
-                Assert.Equal(FaultType.Authentication, refused.Detail.Type);
+                throw new TimeoutException("The service host never connected.");
             }
-            finally
-            {
-                host.Close();
-                await Task.WhenAny(requestor.ShutdownAsync(), Task.Delay(10000));
-            }
+            Greeter = new ServiceProxyFactory(Requestor).CreateProxy<IGreeter>();
+        }
+
+        public void Dispose()
+        {
+            Host.Close();
+            Task.WhenAny(Requestor.ShutdownAsync(), Task.Delay(10000)).Wait();
+        }
+    }
+
+    public class ServiceHostProxyTests : IClassFixture<GreeterHostFixture>
+    {
+        private readonly GreeterHostFixture _hosted;
+
+        public ServiceHostProxyTests(GreeterHostFixture hosted)
+        {
+            _hosted = hosted;
+        }
+
+        [Fact]
+        public void Proxy_calls_hosted_service_and_host_checks_authentication()
+        {
+            BayonetOperationContext.SetRequestAuthenticationToken(Greeter.KnownToken);
+            Assert.Equal("Hello Ann", _hosted.Greeter.Greet("Ann"));
+
+            BayonetOperationContext.SetRequestAuthenticationToken(Guid.NewGuid());
+            var refused = Assert.Throws<FaultException<ServiceFault>>(() => _hosted.Greeter.Greet("Bob"));
+            Assert.Equal(FaultType.Authentication, refused.Detail.Type);
+        }
+
+        [Fact]
+        public void Server_error_set_by_the_service_reaches_the_caller()
+        {
+            BayonetOperationContext.Current.Request.IsAnonymousRequest = true;
+            _hosted.Greeter.Warn("low on paper");
+
+            var error = Assert.Single(CallContextManager.TryGetServerErrors());
+            Assert.Equal("low on paper", error.Message);
+            Assert.Equal(7, error.ErrorCode.Code);
+        }
+
+        [Fact]
+        public void Health_status_covers_the_connected_service()
+        {
+            var status = new HealthStatusService().GetHealthStatus();
+
+            Assert.NotNull(status);
+            Assert.True(status.IsFunctional);
         }
     }
 }

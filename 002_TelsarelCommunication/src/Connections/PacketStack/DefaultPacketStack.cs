@@ -22,7 +22,8 @@ namespace Telsarel.Communication.Connections.PacketStack
     /// completes when that ack arrives. Outgoing messages pass the message processors
     /// (ServerErrorProcessor) and then, as a packet, the packet processors (EncryptionLayer) down to
     /// the wire; incoming ones pass them the other way. A message whose RespondingTo names a pending
-    /// request completes that request after MessageReceived has been raised for it.
+    /// request completes that request after MessageReceived has been raised for it, and passes the
+    /// message processors on the request's side.
     /// </summary>
     public class DefaultPacketStack : IPacketStack
     {
@@ -153,7 +154,9 @@ namespace Telsarel.Communication.Connections.PacketStack
                     _cancel.Token.ThrowIfCancellationRequested();
                     throw new TimeoutException($"Message Id: {m.Id} - No response was received within {REQUEST_TIMEOUT} milliseconds.");
                 }
-                return await response.Task.ConfigureAwait(false);
+                // The response passes the message processors here, in the caller's execution
+                // context, so that what they lift from it (server errors) reaches the caller.
+                return ProcessIncoming(await response.Task.ConfigureAwait(false));
             }
             finally
             {
@@ -350,30 +353,40 @@ namespace Telsarel.Communication.Connections.PacketStack
             }
 
             Message m = _serializer.Deserialize<Message>(p.GetContentsAsString());
-            foreach (var processor in _messageProcessors)
-            {
-                m = processor.Process(m, Direction.Incoming);
-                if (m == null)
-                {
-                    return;
-                }
-            }
-
             Task.Run(() =>
             {
                 try
                 {
-                    MessageReceived?.Invoke(this, new MessageEventArgs(m));
+                    TaskCompletionSource<Message> request = null;
+                    bool isResponse = m.RespondingTo != Guid.Empty && _pendingRequests.TryRemove(m.RespondingTo, out request);
+                    Message received = isResponse ? m : ProcessIncoming(m);
+                    if (received != null)
+                    {
+                        MessageReceived?.Invoke(this, new MessageEventArgs(received));
+                    }
+                    request?.TrySetResult(m);
                 }
                 catch (Exception ex)
                 {
-                    Logger.Warn($"Message Id: {m.Id} - A MessageReceived handler failed.", ex);
-                }
-                if (m.RespondingTo != Guid.Empty && _pendingRequests.TryRemove(m.RespondingTo, out var request))
-                {
-                    request.TrySetResult(m);
+                    Logger.Warn($"Message Id: {m.Id} - Handling the received message failed.", ex);
                 }
             });
+        }
+
+        /// <summary>
+        /// Passes a received message up the message processors; null when one of them drops it.
+        /// </summary>
+        private Message ProcessIncoming(Message m)
+        {
+            foreach (var processor in _messageProcessors)
+            {
+                if (m == null)
+                {
+                    break;
+                }
+                m = processor.Process(m, Direction.Incoming);
+            }
+            return m;
         }
 
         /// <summary>
