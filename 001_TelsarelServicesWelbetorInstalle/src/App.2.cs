@@ -24,6 +24,12 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost {
 	public partial class App : Application {
 
 		/// <summary>
+		/// The master public key: verifies the agent upgrade's signing keys and is handed to the
+		/// runner on install.
+		/// </summary>
+		public const string MasterKeyPublicKey = @"AAEAAAD/////AQAAAAAAAAAEAQAAACpTeXN0ZW0uU2VjdXJpdHkuQ3J5cHRvZ3JhcGh5LlJTQVBhcmFtZXRlcnMCAAAACEV4cG9uZW50B01vZHVsdXMHBwICCQIAAAAJAwAAAA8CAAAAAwAAAAIBAAEPAwAAAAACAAACp8xebIFC/bk2MgwQWJnZ4yg6+0nCs3lpsclA9OB9f5IHbNcOar8oX4FUlQzIFat1VNvwElnC1Ml4MdwCuPXd/JA1syaN8kyF2WN21bXpj9E0PkFMKIVSbQcaWm125Z+z7ktEWYICkmmvoSeMrcSJA0yDSZJsKrvYHODhCaWrKNrVXqZScVXVvDXFThk6R9CUWAIFye8WW1qka8t6dgGyY8Nu5B+9kEvcudmipqSc6TFncl1HDTWlJ1Mw4jmZP/ERfZQzDcIFW0HZ3Asttppy0LdszsWg6Ht2yFl/2LxZ7Cjb8TP2QJjkPnA9ZxhovisH2pGnCuAtrXFPuIptzBhRNN2AeyZmhfBq7BtcUjy+IL8+5Q8geeG/HMBFfU+K+/fhXt2slcdrdQQuax8Y8bk6/s1GlmNCUCuuXdoU5JFGbM3VQx5tuiS2AVcXwTNC3LtS14tAobffhz2AwwRrNl0yr18UA13pEJAs3H548OqFITaOcMkcXM+y+2+UKZyDAj7p6FVrtbUuvkSrMe+Mql96k4GIe3MI0m68Oj3PJTR9iP5lFVfN92otk6/HbE+GQ8QZE8lPGyMJleA/QkwELAXzIctaH4ONHjD8xsWA49stSMcMghd1YnuyEBG9o19eistuMbNQAeJgLo9d+M96lB/B1HeYt/Yvq9icptqizQ0A1vUL";
+
+		/// <summary>
 		/// Returns the manifest's agent.installLocation, creating the directory if it does not
 		/// exist. Throws if the value is blank or the directory cannot be created. An existing
 		/// directory is returned as it is, with no check of its contents.
@@ -31,7 +37,7 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost {
 		public static string CreateAgentInstallationDirectory(
 			Installation installation, InstallerRuntime installerRuntime) {
 
-			string agentInstallationDirectory = DynamicHelper.GetValueOrDefault(installation.Manifest, "agent.installLocation");
+			string agentInstallationDirectory = DynamicHelper.GetValueOrDefault<string>(installation.Manifest, "agent.installLocation");
 			var startMessage = $"Agent install location from manifest: {agentInstallationDirectory}";
 
 			Logger.Info(startMessage);
@@ -323,7 +329,7 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost {
                  */
 				var signingKeys = installerRuntime.GetSigningKeys(new SigningKey {
 					Active = true,
-					PublicKey = @"AAEAAAD/////AQAAAAAAAAAEAQAAACpTeXN0ZW0uU2VjdXJpdHkuQ3J5cHRvZ3JhcGh5LlJTQVBhcmFtZXRlcnMCAAAACEV4cG9uZW50B01vZHVsdXMHBwICCQIAAAAJAwAAAA8CAAAAAwAAAAIBAAEPAwAAAAACAAACp8xebIFC/bk2MgwQWJnZ4yg6+0nCs3lpsclA9OB9f5IHbNcOar8oX4FUlQzIFat1VNvwElnC1Ml4MdwCuPXd/JA1syaN8kyF2WN21bXpj9E0PkFMKIVSbQcaWm125Z+z7ktEWYICkmmvoSeMrcSJA0yDSZJsKrvYHODhCaWrKNrVXqZScVXVvDXFThk6R9CUWAIFye8WW1qka8t6dgGyY8Nu5B+9kEvcudmipqSc6TFncl1HDTWlJ1Mw4jmZP/ERfZQzDcIFW0HZ3Asttppy0LdszsWg6Ht2yFl/2LxZ7Cjb8TP2QJjkPnA9ZxhovisH2pGnCuAtrXFPuIptzBhRNN2AeyZmhfBq7BtcUjy+IL8+5Q8geeG/HMBFfU+K+/fhXt2slcdrdQQuax8Y8bk6/s1GlmNCUCuuXdoU5JFGbM3VQx5tuiS2AVcXwTNC3LtS14tAobffhz2AwwRrNl0yr18UA13pEJAs3H548OqFITaOcMkcXM+y+2+UKZyDAj7p6FVrtbUuvkSrMe+Mql96k4GIe3MI0m68Oj3PJTR9iP5lFVfN92otk6/HbE+GQ8QZE8lPGyMJleA/QkwELAXzIctaH4ONHjD8xsWA49stSMcMghd1YnuyEBG9o19eistuMbNQAeJgLo9d+M96lB/B1HeYt/Yvq9icptqizQ0A1vUL",
+					PublicKey = MasterKeyPublicKey,
 				});
 
 				// Only Item1 of the verification result decides success. The zip is extracted only

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using Sentry;
 using Telsarel.ConsoleApps;
-using Telsarel.Libraries.Core;
 using Telsarel.Libraries.Logging;
 using Telsarel.Services.Welbetor.Libraries;
 #endregion
@@ -919,6 +918,14 @@ public partial class App : Application
         {
             Logger.Info("End: Result={0}", result);
         }
+    }
+
+    /// <summary>
+    /// True when the value holds only ASCII letters and digits.
+    /// </summary>
+    private static bool IsAlphanumeric(string value)
+    {
+        return value.All(c => (c >= '0' && c <= '9') || (c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z'));
     }
     #endregion
 }

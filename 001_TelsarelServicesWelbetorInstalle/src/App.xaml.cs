@@ -8,15 +8,12 @@ using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Telsarel.ConsoleApps;
-using Telsarel.Services.Welbetor.Installer.Entities;
-using SD = Telsarel.Services.Welbetor.Installer.Entities.ServiceDescriptionDto;
 using System.IO;
 using System.Security.Policy;
 using Telsarel.Libraries.Logging;
 using Telsarel.Services.Welbetor.Installer.UiHost.Properties;
 using Telsarel.Services.Welbetor.Libraries;
 using Telsarel.Services.Welbetor.Libraries.Entities;
-using Telsarel.Services.Welbetor.Libraries.Entities.Dto;
 
 [assembly: log4net.Config.XmlConfigurator(Watch = true)]
 namespace Telsarel.Services.Welbetor.Installer.UiHost
@@ -185,8 +182,8 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost
                         DisplayUtils.DisplayInfo(msg);
                         if (!string.IsNullOrWhiteSpace(merchantName))
                         {
-                            // Values longer than 50 characters keep their first 49. For example, a
-                            // 60-character name becomes 49 characters. The same rule is used for
+                            // Values longer than 50 characters keep their first 50. For example, a
+                            // 60-character name becomes 50 characters. The same rule is used for
                             // nickname, serial and lane.
                             if (merchantName.Length > 50)
                             {
@@ -195,7 +192,7 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost
                                     "50. Will truncate this value.";
                                 Logger.Info(msg);
                                 DisplayUtils.DisplayInfo(msg);
-                                merchantName = merchantName.Substring(0, 49);
+                                merchantName = merchantName.Substring(0, 50);
                                 msg = $"Truncated merchant name is {merchantName}";
                                 Logger.Info(msg);
                                 DisplayUtils.DisplayInfo(msg);
@@ -225,7 +222,7 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost
                                     "50. Will truncate this value.";
                                 Logger.Info(msg);
                                 DisplayUtils.DisplayInfo(msg);
-                                componentNickname = componentNickname.Substring(0, 49);
+                                componentNickname = componentNickname.Substring(0, 50);
                                 msg = $"Truncated component nickname is {componentNickname}";
                                 Logger.Info(msg);
                                 DisplayUtils.DisplayInfo(msg);
@@ -242,10 +239,9 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost
                         Logger.Info(msg);
                         DisplayUtils.DisplayInfo(msg);
 
-                        // The IP default goes only into the local variable and is never copied to
-                        // installationOptions.ComponentNickname, so the options keep whatever
-                        // value they had.
+                        // The IP address becomes the default nickname in the options.
                         componentNickname = ComponentAttributesPage.GetMachineIpAddress().ToString();
+                        installationOptions.ComponentNickname = componentNickname;
                         msg = $"Found ip address={componentNickname}";
                         Logger.Info(msg);
                         DisplayUtils.DisplayInfo(msg);
@@ -270,7 +266,7 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost
                                     "50. Will truncate this value.";
                                 Logger.Info(msg);
                                 DisplayUtils.DisplayInfo(msg);
-                                shift4SerialNumber = shift4SerialNumber.Substring(0, 49);
+                                shift4SerialNumber = shift4SerialNumber.Substring(0, 50);
                                 msg = $"Truncated Telsarel Serial Number is {shift4SerialNumber}";
                                 Logger.Info(msg);
                                 DisplayUtils.DisplayInfo(msg);
@@ -302,7 +298,7 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost
                                     "50. Will truncate this value.";
                                 Logger.Info(msg);
                                 DisplayUtils.DisplayInfo(msg);
-                                lane = lane.Substring(0, 49);
+                                lane = lane.Substring(0, 50);
                                 msg = $"Truncated Lane name is {lane}";
                                 Logger.Info(msg);
                                 DisplayUtils.DisplayInfo(msg);
@@ -325,7 +321,7 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost
                         if (!string.IsNullOrWhiteSpace(fileId))
                         {
                             // The file ID limit is 20 characters, and longer values keep their
-                            // first 19.
+                            // first 20.
                             if (fileId.Length > 20)
                             {
                                 msg =
@@ -333,7 +329,7 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost
                                     "20. Will truncate this value.";
                                 Logger.Info(msg);
                                 DisplayUtils.DisplayInfo(msg);
-                                fileId = fileId.Substring(0, 19);
+                                fileId = fileId.Substring(0, 20);
                                 msg = $"Truncated File Id is {fileId}";
                                 Logger.Info(msg);
                                 DisplayUtils.DisplayInfo(msg);

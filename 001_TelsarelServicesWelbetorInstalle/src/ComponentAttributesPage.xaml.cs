@@ -5,15 +5,11 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Windows;
 using Telsarel.Libraries.Logging;
-using Telsarel.Shared.RvmUI;
-using Telsarel.Services.Welbetor.Installer.RvmUI;
 using System.Windows.Controls;
-using Telsarel.Libraries.Core.Extensions;
 using Telsarel.Libraries.Dynamic;
 using Telsarel.Services.Welbetor.Libraries;
 using Telsarel.Services.Welbetor.Libraries.Entities;
 using Telsarel.Services.Welbetor.Libraries.Entities.Enumerations;
-using Telsarel.Services.Welbetor.RvmUI;
 
 namespace Telsarel.Services.Welbetor.Installer.UiHost
 {

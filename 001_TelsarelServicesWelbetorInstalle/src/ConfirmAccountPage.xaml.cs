@@ -39,14 +39,14 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost
 
                 Logger.Info("Installation: " + JsonConvert.SerializeObject(installation, Formatting.Indented));
 
-                string configJsonFile = Path.Combine((string)installation.Manifest.agent.downloadLocation, "config.json");
+                string configJsonFile = Path.Combine((string)installation.Manifest.agent.installLocation, "config.json");
 
                 string partialConfig = installerRuntime.InstallationOptions.PartialConfigJson;
                 string fullConfig = installerRuntime.InstallationOptions.FullConfigJson;
                 bool hasPartialConfig = !String.IsNullOrWhiteSpace(partialConfig);
                 bool hasFullConfig = !String.IsNullOrWhiteSpace(fullConfig);
 
-                // Any config.json left in the download folder is removed first, so only a file
+                // Any config.json left in the agent install folder is removed first, so only a file
                 // written by this page can be there afterwards. When a profile is in use, nothing
                 // is written here.
                 if (File.Exists(configJsonFile))
@@ -189,7 +189,7 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost
 
         private void Close_Button_Click(object sender, RoutedEventArgs e)
         {
-            Application.Current.Shutdown();
+            System.Windows.Application.Current.Shutdown();
         }
 
         private void Retry_Button_Click(object sender, RoutedEventArgs e)

@@ -1,12 +1,9 @@
 using Telsarel.Libraries.Dynamic;
 using Telsarel.Libraries.Logging;
 using Telsarel.Services.Welbetor.Installer;
-using Telsarel.Services.Welbetor.Installer.Libraries.Contracts.Clover;
 using Telsarel.Services.Welbetor.Libraries;
-using Telsarel.Services.Welbetor.Libraries.Clover;
 using Telsarel.Services.Welbetor.Libraries.Entities;
-using Telsarel.Services.Welbetor.Libraries.Entities.Clover;
-using Telsarel.Services.Welbetor.Libraries.Extensions.Encryption;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -44,7 +41,7 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost
 
 		    var componentFromProperties = App.GetComponentProfileFromProperties();
 
-		    DeviceList.ItemsSource = componentFromProperties.Config.device.deviceConfig;
+		    DeviceList.ItemsSource = componentFromProperties.Config.deviceConfig.device;
 		}
 
 	    private void Back_Button_Click(object sender, RoutedEventArgs e)
@@ -67,7 +64,7 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost
 		        var installation = App.GetInstallationFromProperties();
 		        var profile = App.GetComponentProfileFromProperties();
 
-		        var configItems = profile.Config.device.deviceConfig;
+		        var configItems = profile.Config.deviceConfig.device;
 
 		        foreach (var deviceConfig in configItems)
 		        {
@@ -78,7 +75,7 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost
 
 		        // The device list must be enumerable as objects; otherwise the cast yields null
 		        // and ToList throws into the catch below.
-		        var devices = (profile.Config.device.deviceConfig as IEnumerable<object>).ToList();
+		        var devices = (profile.Config.deviceConfig.device as IEnumerable<object>).ToList();
 
 		        var errors = ValidateDeviceList(devices);
 
@@ -103,7 +100,7 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost
 
 		        // The file is written before moving on, so the installation step runs against the
 		        // saved devices.
-		        installerRuntime.StoreDeviceConfigurations(filePath, profile.Config.device.deviceConfig, profile);
+		        installerRuntime.StoreDeviceConfigurations(filePath, profile.Config.deviceConfig.device, profile);
 
                 var nextPage = new ProcessInstallationPage();
 
@@ -149,6 +146,47 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost
 	    {
 	        var validInputRegex = new Regex("[^0-9.]+");
 	        e.Handled = validInputRegex.IsMatch(e.Text);
+	    }
+
+	    /// <summary>
+	    /// One message per fault: the source serial and the API TID are required, the TID has at
+	    /// most 32 characters, a COM port (when set) is COM1 to COM99 and an Ethernet port (when
+	    /// set) is 1 to 65535.
+	    /// </summary>
+	    private List<string> ValidateDeviceList(List<object> devices)
+	    {
+	        var errors = new List<string>();
+
+	        for (var i = 0; i < devices.Count; i++)
+	        {
+	            var device = JObject.FromObject(devices[i]);
+	            var name = $"Device {i + 1}";
+
+	            if (string.IsNullOrWhiteSpace(device.SelectToken("sourceSerialNumber")?.ToString()))
+	                errors.Add($"{name}: the source serial number is required.");
+
+	            var apiTid = device.SelectToken("terminalList")?.ToString().Trim();
+	            if (string.IsNullOrEmpty(apiTid))
+	                errors.Add($"{name}: the API TID is required.");
+	            else if (apiTid.Length > ApiTidMaxLength)
+	                errors.Add($"{name}: the API TID cannot be longer than {ApiTidMaxLength} characters.");
+
+	            // A COM box left empty reads as the bare prefix (see Comm_OnLostFocus): no COM port.
+	            var comPort = device.SelectToken("connection.portNumber")?.ToString().Trim();
+	            if (!string.IsNullOrEmpty(comPort) && comPort != ComPortPrefix &&
+	                (comPort.Length > ComPortMaxLength || !comPort.StartsWith(ComPortPrefix) ||
+	                 !int.TryParse(comPort.Substring(ComPortPrefix.Length), out var comNumber) ||
+	                 comNumber < ComPortMinValue || comNumber > ComPortMaxValue))
+	                errors.Add($"{name}: the COM port must be {ComPortPrefix}{ComPortMinValue} to {ComPortPrefix}{ComPortMaxValue}.");
+
+	            var ethernetPort = device.SelectToken("connection.port")?.ToString().Trim();
+	            if (!string.IsNullOrEmpty(ethernetPort) &&
+	                (!int.TryParse(ethernetPort, out var portNumber) ||
+	                 portNumber < EthernetPortMinValue || portNumber > EthernetPortMaxValue))
+	                errors.Add($"{name}: the port must be {EthernetPortMinValue} to {EthernetPortMaxValue}.");
+	        }
+
+	        return errors;
 	    }
 	}
 }

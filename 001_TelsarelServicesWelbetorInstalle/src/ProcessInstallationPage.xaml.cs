@@ -85,7 +85,7 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost
                 Logger.Info("Obtained scheduler... Preparing to execute the install as an asynchronous task...");
 
                 // Start (under the hood) the installation as a separate task.
-                Task.Factory.StartNew(() =>
+                System.Threading.Tasks.Task.Factory.StartNew(() =>
                 {
                     try
                     {
@@ -112,7 +112,7 @@ namespace Telsarel.Services.Welbetor.Installer.UiHost
                         var result = installerRuntime.RunInstallation(installationDetails,
                             new Dictionary<string, string>
                             {
-                                { "base64EncodedMasterKeyPublicKey", "AAEAAAD/////AQAAAAAAAAAEAQAAACpTeXN0ZW0uU2NznAFrnRueW1H9cFIqT1FjiLg2ZyEAPHDnucRfHSNeymKDCOLKPTD3oG1vFL46W34qIILaoLRNItHLZOVIBITUQfQWFH4KXVYIGzRYZCMIJMDLLpRGIFLAQMKSc4nfjTGI/rk6RsxPWIuO2db3+5bKe8ckcdyF4SJ1v4UFnBsIhj6qK5CYpDyGWxg1IKecEhgE4Xp5CejPcHXu/BE6ftiQ8uqV7YY44fDro6Q5JvDQLQBTwTkaNq976S+d1sbOBKCPpumutJiRmoYSU4sFFCLpXgcEHJOoNlOkRMoTTrJJhJMDvENXPwu2X2DRCOGWng1UX0bqc8i2osZfC4Lm7J+0oOofjlsqqrYt0TFmqu5SKKYeF4Dx0ppGX/TTyXNuUgHKN7QK6Dneywyk3BwsbeGy3Nd3nYd/1DoK1Mcc9UM4XGakEkM4JertmpsP0uNxAlSoaMVImKlidNoTQD7QayJrenTv9HgxQxu+NW5+6O2blcM/NUGPmC+N+/weUi7pnfckfOQbbo5M5re2/h8HvvFEUInzQwgH1PLOdU8KTh5ytzY0NFwGhGNJ6HwK83yYreubnv7RqyKvFe0vd30KR02gXQSt7K300DeVECmQqKslAH+o+2+QLQxKQg7h4NEpjcNnufBsIm+Yoz65g4XOt6VM7c33Pe0PRAH3vA5bSJjA62yqc7/WxE+QZ0SDN2rGCsKGlzD/QejNHRIcKdsfW1HXOaN4ndEB95smCNrQlio6ZjceRIT8s83xtvgiZuEAOuKoSq5k+M08mX/J8HdGf/Faj7uycmadzP4L9qMD" },
+                                { "base64EncodedMasterKeyPublicKey", App.MasterKeyPublicKey },
                                 { "sentryIoEnvironment", "production" } // set to development for use during development and uat.
                             });
 

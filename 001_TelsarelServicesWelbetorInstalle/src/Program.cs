@@ -15,10 +15,8 @@ using Sentry;
 using Sentry.Extensibility;
 using Sentry.Infrastructure;
 using Telsarel.ConsoleApps;
-using Telsarel.Libraries.Core;
 using Telsarel.Services.Welbetor.Installer.UiHost;
 using Telsarel.Services.Welbetor.Libraries;
-using Telsarel.Services.Welbetor.UiHost;
 
 namespace Telsarel.Services.Welbetor.Installer.UiHost
 {

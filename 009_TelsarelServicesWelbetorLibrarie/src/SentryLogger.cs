@@ -57,7 +57,7 @@ namespace Telsarel.Services.Welbetor.Libraries
         /// Reports an exception and never throws to the caller. A null exception is logged and
         /// dropped. Any failure inside the report is only written to the console.
         /// </summary>
-        public static void CaptureException(Exception exception, 
+        public static void CaptureException(this Exception exception, 
                                             string attachFileAtPath = null, 
                                             StackFrame stackFrame = null, 
                                             Dictionary<string, string> customTags = null)
