@@ -4,12 +4,7 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using Telsarel.Libraries.Logging;
 using System.Reflection;
-using Telsarel.Libraries.ApiResultApplicationExceptions;
-using Telsarel.Libraries.ApiResultExceptions;
 using Telsarel.Libraries.Rest;
-using Telsarel.Libraries.Rest.Authentication;
-using Telsarel.Libraries.Rest.Validation;
-using Telsarel.Libraries.RestApplicationExceptions;
 
 namespace Telsarel.Services.Welbetor.Libraries.Aws
 {

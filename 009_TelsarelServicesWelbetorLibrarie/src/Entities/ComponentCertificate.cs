@@ -78,7 +78,7 @@ namespace Telsarel.Services.Welbetor.Libraries.Entities
                
                 // The extension comes from CertificateFormat, so switching the format renames the
                 // file without touching the stored base name.
-                return BaseCertificate.GetCertificateFilename(_filenameWithoutExtension, this.CertificateFormat);
+                return BaseCertificate.GetCertificateFilename(_filenameWithoutExtension, this.CertificateFormat, KeyVisibility.Both);
             }
 
             // A null value throws on Trim. Any extension is removed, so setting "Cert.PEM" stores

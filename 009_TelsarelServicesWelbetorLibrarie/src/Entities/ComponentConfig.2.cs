@@ -8,14 +8,13 @@ using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Schema;
-using Telsarel.Libraries.Extentions;
 using Telsarel.Libraries.Settings;
 
 namespace Telsarel.Services.Welbetor.Libraries.Entities
 {
     public partial class ComponentConfig : DynamicConfigBase, IAuditedEntity
     {
-		public string GetDecryptedConfigString(string keyContainerName)
+		public string GetDecryptedConfigString(string keyContainerName = null)
 		{
 			// All three settings must be present even on the unprotected path. A missing one
 			// throws before Config is examined.
@@ -56,7 +55,7 @@ namespace Telsarel.Services.Welbetor.Libraries.Entities
 				} else
 				{
 					Logger.Debug("decrypting: {0}", (string)(Config));
-					var s = AES.DecryptWithAutoSalt(Config, keyContainerName: KEY_CONTAINER_SETTING_NAME, keyValueName: AES_KEY_SETTING_NAME, ivValueName: AES_IV_SETTING_NAME);
+					var s = AES.DecryptWithAutoSalt(Config, keyContainerNameSettingName: KEY_CONTAINER_SETTING_NAME, secretKeySettingName: AES_KEY_SETTING_NAME, ivSettingName: AES_IV_SETTING_NAME);
 					return s;
 				}
 			}

@@ -132,16 +132,16 @@ namespace Telsarel.Services.Welbetor.Libraries.Entities
 
                 Logger.Info("Applying CoreGlobal settings from the profile with the working copy.");
                 // Any profile value that is null or excluded falls back to the working copy's
-                // value. The merge passes this instance and installationType so that rules can
+                // value. The merge passes installationType so that rules can
                 // depend on the install.
-                dynamic finalCoreGlobal = MergeSingleObjectConfigFromProfile(this, profileCoreGlobal, thisCoreGlobal, installationType, ComponentProfile.CoreGlobalProfileExcludedFields);
+                dynamic finalCoreGlobal = MergeSingleObjectConfigFromProfile(profileCoreGlobal, thisCoreGlobal, installationType, ComponentProfile.CoreGlobalProfileExcludedFields);
                 // The merged result is turned back into a JObject so the dynamic config keeps
                 // holding JSON tokens.
                 Config.coreGlobal = JObject.FromObject(finalCoreGlobal);
                 Logger.Info("Applied CoreGlobal settings from profile successfully.");
 
                 Logger.Info("Applying ExpressManager settings from the profile with the working copy.");
-                dynamic finalExpressManager = MergeSingleObjectConfigFromProfile(this, profileExpressManager, thisExpressManager, installationType, ComponentProfile.ExpressManagerProfileExcludedFields);
+                dynamic finalExpressManager = MergeSingleObjectConfigFromProfile(profileExpressManager, thisExpressManager, installationType, ComponentProfile.ExpressManagerProfileExcludedFields);
                 Config.expressManager = JObject.FromObject(finalExpressManager);
                 Logger.Info("Applied ExpressManager settings from profile successfully.");
 

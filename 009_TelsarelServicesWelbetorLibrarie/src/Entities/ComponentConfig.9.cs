@@ -8,13 +8,9 @@ namespace Telsarel.Services.Welbetor.Libraries.Entities
     using Microsoft.CSharp.RuntimeBinder;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
-    using Telsarel.Libraries.Core.Contracts.Entities;
-    using Telsarel.Libraries.Core.Exceptions;
-    using Telsarel.Libraries.Core.Extensions;
     using Telsarel.Libraries.Mapping;
     using Telsarel.Products.Libraries.Contracts;
     using Telsarel.Services.Welbetor.Libraries.Entities.Enumerations;
-    using Telsarel.Services.Welbetor.Libraries.Logic.Harmony.Utilities;
 
     public partial class ComponentConfig : DynamicConfigBase, IAuditedEntity
     {

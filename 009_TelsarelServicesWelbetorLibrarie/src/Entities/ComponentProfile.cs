@@ -8,7 +8,6 @@ using Newtonsoft.Json.Linq;
 using Telsarel.Fortress.Libraries.Entities.Security;
 using Telsarel.Libraries.Dynamic;
 using Telsarel.Libraries.Encryption;
-using Telsarel.Libraries.Extensions;
 using Telsarel.Libraries.Logging;
 using Telsarel.Libraries.Settings;
 using Telsarel.Products.Libraries.Contracts;

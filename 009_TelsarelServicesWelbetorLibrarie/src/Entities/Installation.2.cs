@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Telsarel.Libraries.Dynamic;
@@ -10,12 +11,13 @@ using Telsarel.Libraries.Logging;
 using Telsarel.Products.Libraries.Contracts;
 using Telsarel.Services.Welbetor.Libraries.Contracts;
 using Telsarel.Services.Welbetor.Libraries.Entities.Enumerations;
-using Telsarel.Services.Welbetor.Libraries.Services.Agents;
 
 namespace Telsarel.Services.Welbetor.Libraries.Entities
 {
     public partial class Installation : IAuditedEntity
     {
+        private static readonly ILog Logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
         /// <summary>
         /// Only New and Existing installations are processed. Any other type returns false and
         /// leaves the manifest untouched. On success IsPreProcessed is set and true is returned.
@@ -217,10 +219,10 @@ namespace Telsarel.Services.Welbetor.Libraries.Entities
                                                 {
                                                     // make sure the service has all the settings it needs:
                                                     Telsarel.Services.Welbetor.Libraries.Entities.Enumerations.MicrosProduct product = DynamicHelper.GetValueOrDefault<Telsarel.Services.Welbetor.Libraries.Entities.Enumerations.MicrosProduct>(profileMicrosBridgeSettings, "product");
-                                                    // An Invalid product is treated as fatal. The
+                                                    // An Unknown (missing or unreadable) product is treated as fatal. The
                                                     // exception passes through both catch blocks and
                                                     // aborts preprocessing.
-                                                    if (product == MicrosProduct.Invalid)
+                                                    if (product == MicrosProduct.Unknown)
                                                     {
                                                         throw new InvalidOperationException($"The Micros product specified in the profile is invalid. Original value: {profileMicrosBridgeSettings.product}");
                                                     }
@@ -321,6 +323,23 @@ namespace Telsarel.Services.Welbetor.Libraries.Entities
             // Reached only for installation types other than New and Existing, which log neither
             // Begin nor End.
             return false;
+        }
+
+        /// <summary>
+        /// A Utg component entry with the defaults PreProcess starts from: nothing to install, no profile and no
+        /// locations. The caller fills in what the manifest entry and the installation type allow.
+        /// </summary>
+        private dynamic GetDefaultComponentObjectForUtg()
+        {
+            return new JObject
+            {
+                ["Type"] = (int)ComponentType.Utg,
+                ["runInstall"] = false,
+                ["downloadLocation"] = null,
+                ["installLocation"] = null,
+                ["profileId"] = null,
+                ["profileBusinessEntityId"] = null
+            };
         }
     }
 }

@@ -69,6 +69,19 @@ namespace Telsarel.Services.Welbetor.Libraries.Entities
         public int? ProfileBusinessEntityId { get; set; }
 
         /// <summary>
+        /// Only the text form travels, so Manifest is rebuilt from it after deserialization. A Manifest that is
+        /// already set is kept.
+        /// </summary>
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            if (Manifest == null && !string.IsNullOrWhiteSpace(_internalManifestRepresentation))
+            {
+                Manifest = JsonConvert.DeserializeObject(_internalManifestRepresentation);
+            }
+        }
+
+        /// <summary>
         /// Each call returns a new instance, so hashes from separate calls share no state. The
         /// caller owns it and should dispose it.
         /// </summary>

@@ -3,7 +3,6 @@ namespace Telsarel.Services.Welbetor.Libraries.Entities
     using System;
     using System.Linq;
     using Libraries.Entities.Enumerations;
-    using Telsarel.Libraries.Core.Security;
     using Telsarel.Libraries.Logging;
 
     /// <summary>

@@ -5,6 +5,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 
 using Telsarel.Libraries.Encryption;
+using RSA = Telsarel.Libraries.Encryption.RSA;
 
 namespace Telsarel.Services.Welbetor.Libraries.Entities
 {
