@@ -16,7 +16,6 @@ using Telsarel.Services.Welbetor.Libraries;
 using Telsarel.Services.Welbetor.Libraries.Aws;
 using Telsarel.Services.Welbetor.Libraries.Entities;
 using Telsarel.Services.Welbetor.Libraries.Entities.Enumerations;
-using Telsarel.Services.Welbetor.Libraries.Web;
 using ComponentProfile = Telsarel.Services.Welbetor.Libraries.Entities.ComponentProfile;
 using Task = Telsarel.Services.Welbetor.Libraries.Entities.Task;
 
@@ -438,7 +437,7 @@ namespace Telsarel.Services.Welbetor.Installer
 
                 // Signing keys are requested without a return-object name or envelope headers, so
                 // the response is read as a bare list.
-                signingKeys = RestClient.Get<List<SigningKey>>(getSigningKeysUri, CurrentAccessToken);
+                signingKeys = RestClient.Get<List<SigningKey>>(getSigningKeysUri, CurrentAccessToken, null);
 
                 return signingKeys;
             }

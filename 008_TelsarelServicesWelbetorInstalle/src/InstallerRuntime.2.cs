@@ -27,7 +27,7 @@ namespace Telsarel.Services.Welbetor.Installer
         /// null, so callers must test the flag before reading the message. Any exception is logged
         /// and turned into a failed result rather than rethrown.
         /// </summary>
-        public (bool, ResultWithMessage<bool>) VerifyInstallationFile(string filePath, string fileFriendlyName,
+        public (bool result, ResultWithMessage<bool> reason) VerifyInstallationFile(string filePath, string fileFriendlyName,
             List<SigningKey> signingKeys)
         {
             Logger.Info($"Begin");

@@ -3,15 +3,8 @@ namespace Telsarel.Services.Welbetor.Installer
     using Newtonsoft.Json;
 
     using Telsarel.Fortress.Libraries;
-    using Telsarel.Fortress.Libraries.Agent;
-    using Telsarel.Fortress.Libraries.Cryptography;
-    using Telsarel.Fortress.Libraries.Logging;
-    using Telsarel.Fortress.Libraries.Secret;
-    using Telsarel.Libraries.Core.ExceptionExtensions;
     using Telsarel.Libraries.Dynamic;
-    using Telsarel.Libraries.Tasks;
     using Telsarel.Services.Welbetor.Libraries;
-    using Telsarel.Services.Welbetor.Libraries.Data;
     using Telsarel.Services.Welbetor.Libraries.Entities;
     using Telsarel.Services.Welbetor.Libraries.Entities.Enumerations;
 
@@ -73,9 +66,9 @@ namespace Telsarel.Services.Welbetor.Installer
                     $"--auth-code {authenticationCode}"
                 };
 
-                // Only automatic installations get the serial slot, installation id and either
+                // Only new installations get the serial slot, installation id and either
                 // profile or component config flags; the two profile branches are exclusive.
-                if (installation.Type == InstallationType.AutomaticGWAN)
+                if (installation.Type == InstallationType.New)
                 {
                     Logger.Info("This is a new installation.");
 
@@ -153,7 +146,7 @@ namespace Telsarel.Services.Welbetor.Installer
                 }
 
                 // Distinct drops repeated entries by exact text, so "--installation-id {Id}"
-                // appears once even when both an automatic installation and tasks add it; entries
+                // appears once even when both a new installation and tasks add it; entries
                 // differing in any character are all kept.
                 IEnumerable<string> distinctArguments = arguments.Distinct();
 

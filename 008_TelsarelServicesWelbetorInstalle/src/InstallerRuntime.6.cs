@@ -63,7 +63,7 @@ namespace Telsarel.Services.Welbetor.Installer
             catch (Exception ex)
             {
                 SentryLogger.CaptureException(ex);
-                Logger.Info("An error has occurred while retrieving the device from device list.", innerException: ex);
+                Logger.Info("An error has occurred while retrieving the device from device list.", ex);
                 return null;
             }
             finally
@@ -99,7 +99,7 @@ namespace Telsarel.Services.Welbetor.Installer
             catch (Exception ex)
             {
                 SentryLogger.CaptureException(ex);
-                Logger.Info("An error has occurred while writing the config file.", innerException: ex);
+                Logger.Info("An error has occurred while writing the config file.", ex);
                 return result = false;
             }
             finally
@@ -129,7 +129,7 @@ namespace Telsarel.Services.Welbetor.Installer
             catch (Exception ex)
             {
                 SentryLogger.CaptureException(ex);
-                Logger.Info("An error has occurred while writing the config file.", innerException: ex);
+                Logger.Info("An error has occurred while writing the config file.", ex);
                 return result = false;
             }
             finally
@@ -143,7 +143,7 @@ namespace Telsarel.Services.Welbetor.Installer
         /// </summary>
         /// <param name="p">The state shared with the calling method.</param>
         /// <returns>Whether to go on, and the failed result when not.</returns>
-        private (bool, ResultWithMessage<bool>) GetDeviceSerialNumber(ref PossibleDeviceTypesStructure p)
+        private (bool result, ResultWithMessage<bool> reason) GetDeviceSerialNumber(ref PossibleDeviceTypesStructure p)
         {
             // A missing key or a value that cannot be read as a Guid comes back as Guid.Empty, so
             // the check below covers both the absent and the all-zero code.

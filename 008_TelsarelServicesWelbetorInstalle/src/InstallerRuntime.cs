@@ -1,4 +1,3 @@
-using Telsarel.Libraries.Communication;
 using Telsarel.Libraries.Logging;
 using Telsarel.Services.Welbetor.Libraries.Entities;
 using System.Security.Cryptography;

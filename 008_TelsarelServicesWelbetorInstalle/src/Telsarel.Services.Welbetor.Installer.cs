@@ -10,12 +10,9 @@ using System.ServiceProcess;
 using System.Threading;
 using Newtonsoft.Json;
 using Telsarel.Libraries.Dynamic;
-using Telsarel.Libraries.MachineIdentification;
-using Telsarel.Libraries.Terminal;
 using Telsarel.Libraries.Types;
 using Telsarel.Libraries.Utilities;
 using Telsarel.Services.Welbetor.Libraries;
-using Telsarel.Services.Welbetor.Libraries.Communication;
 using Telsarel.Services.Welbetor.Libraries.Entities;
 using Telsarel.Services.Welbetor.Libraries.Entities.Enumerations;
 
@@ -105,7 +102,7 @@ namespace Telsarel.Services.Welbetor.Installer
                 string componentInstallationDirectory;
                 string componentSetupFileLocation = string.Empty;
 
-                if (installation.Type == InstallationType.NewInstallation)
+                if (installation.Type == InstallationType.New)
                 {
                     if (componentRunInstall && componentType == ComponentType.Utg)
                     {
@@ -153,7 +150,7 @@ namespace Telsarel.Services.Welbetor.Installer
                         return result;
                     }
                 }
-                else if (installation.Type == InstallationType.MicrosBridgeInstall)
+                else if (installation.Type == InstallationType.Existing)
                 {
                     // Get UTG root directory parameters
                     componentInstallationDirectory = DynamicHelper.GetValueOrDefault<string>(installation.Manifest, "components[0].installLocation");
@@ -287,11 +284,11 @@ namespace Telsarel.Services.Welbetor.Installer
                 {
                     string utgFilePath = String.Empty;
 
-                    if (installation.Type == InstallationType.MicrosBridgeInstall)
+                    if (installation.Type == InstallationType.Existing)
                     {
                         utgFilePath = Path.Combine(componentInstallationDirectory, "utg2.exe");
                     }
-                    else if(installation.Type == InstallationType.NewInstallation)
+                    else if(installation.Type == InstallationType.New)
                     {
                         utgFilePath = Path.Combine(componentSetupFileLocation, "utg2setup.exe");
                     }
