@@ -115,9 +115,9 @@ namespace Telsarel.Fortress.Libraries
                 Communication.Hosting.ServiceFault fault = new Communication.Hosting.ServiceFault();
 
                 if (ex is AuthenticationException) { fault.Type = Communication.Hosting.FaultType.Authentication;  Logger.Info("Authentication Exception - " + ex.Message); }
-                else if (ex is AccessViolationException) { fault.Type = Communication.Hosting.FaultType.Authorization;    Logger.Info("Access Violation - " + ex.Message); }
-                else if (ex is ArgumentException)        { fault.Type = Communication.Hosting.FaultType.BadRequest;       Logger.Info("Argument Exception - " + ex.Message); }
-                else                                     { fault.Type = Communication.Hosting.FaultType.ApplicationError; Logger.Info("Unhandled Exception - " + ex.Message); }
+                else if (ex is AccessViolationException) { fault.Type = Communication.Hosting.FaultType.Access;    Logger.Info("Access Violation - " + ex.Message); }
+                else if (ex is ArgumentException)        { fault.Type = Communication.Hosting.FaultType.Argument;       Logger.Info("Argument Exception - " + ex.Message); }
+                else                                     { fault.Type = Communication.Hosting.FaultType.Unhandled; Logger.Info("Unhandled Exception - " + ex.Message); }
 
                 fault.Message    = ex.Message;
                 fault.StackTrace = ex.StackTrace;
@@ -184,9 +184,9 @@ namespace Telsarel.Fortress.Libraries
                 Communication.Hosting.ServiceFault fault = new Communication.Hosting.ServiceFault();
 
                 if (ex is AuthenticationException) { fault.Type = Communication.Hosting.FaultType.Authentication;  Logger.Info("Authentication Exception - " + ex.Message); }
-                else if (ex is AccessViolationException) { fault.Type = Communication.Hosting.FaultType.Authorization;    Logger.Info("Access Violation - " + ex.Message); }
-                else if (ex is ArgumentException)        { fault.Type = Communication.Hosting.FaultType.BadRequest;       Logger.Info("Argument Exception - " + ex.Message); }
-                else                                     { fault.Type = Communication.Hosting.FaultType.ApplicationError; Logger.Info("Unhandled Exception - " + ex.Message); }
+                else if (ex is AccessViolationException) { fault.Type = Communication.Hosting.FaultType.Access;    Logger.Info("Access Violation - " + ex.Message); }
+                else if (ex is ArgumentException)        { fault.Type = Communication.Hosting.FaultType.Argument;       Logger.Info("Argument Exception - " + ex.Message); }
+                else                                     { fault.Type = Communication.Hosting.FaultType.Unhandled; Logger.Info("Unhandled Exception - " + ex.Message); }
 
                 fault.Message    = ex.Message;
                 fault.StackTrace = ex.StackTrace;
@@ -233,10 +233,10 @@ namespace Telsarel.Fortress.Libraries
                 // any data access, so callers can exercise each error path on purpose.
                 if (_enableTriggers)
                 {
-                    if (accessToken == "00000000-0000-0000-0000-000000000400") { throw new FaultException<Communication.Hosting.ServiceFault>(new Communication.Hosting.ServiceFault { Type = Communication.Hosting.FaultType.BadRequest,       Message = "Triggered 400 exception." }); }
+                    if (accessToken == "00000000-0000-0000-0000-000000000400") { throw new FaultException<Communication.Hosting.ServiceFault>(new Communication.Hosting.ServiceFault { Type = Communication.Hosting.FaultType.Argument,       Message = "Triggered 400 exception." }); }
                     if (accessToken == "00000000-0000-0000-0000-000000000401") { throw new FaultException<Communication.Hosting.ServiceFault>(new Communication.Hosting.ServiceFault { Type = Communication.Hosting.FaultType.Authentication, Message = "Triggered 401 exception." }); }
-                    if (accessToken == "00000000-0000-0000-0000-000000000403") { throw new FaultException<Communication.Hosting.ServiceFault>(new Communication.Hosting.ServiceFault { Type = Communication.Hosting.FaultType.Authorization,    Message = "Triggered 403 exception." }); }
-                    if (accessToken == "00000000-0000-0000-0000-000000000500") { throw new FaultException<Communication.Hosting.ServiceFault>(new Communication.Hosting.ServiceFault { Type = Communication.Hosting.FaultType.ApplicationError, Message = "Triggered 500 exception." }); }
+                    if (accessToken == "00000000-0000-0000-0000-000000000403") { throw new FaultException<Communication.Hosting.ServiceFault>(new Communication.Hosting.ServiceFault { Type = Communication.Hosting.FaultType.Access,    Message = "Triggered 403 exception." }); }
+                    if (accessToken == "00000000-0000-0000-0000-000000000500") { throw new FaultException<Communication.Hosting.ServiceFault>(new Communication.Hosting.ServiceFault { Type = Communication.Hosting.FaultType.Unhandled, Message = "Triggered 500 exception." }); }
                 }
 
                 // A null result means the token was not accepted, whether because it is unknown or
@@ -261,9 +261,9 @@ namespace Telsarel.Fortress.Libraries
                 Communication.Hosting.ServiceFault fault = new Communication.Hosting.ServiceFault();
 
                 if      (ex is AuthenticationException) { fault.Type = Communication.Hosting.FaultType.Authentication;  Logger.Info("Authentication Exception - " + ex.Message); }
-                else if (ex is AccessViolationException){ fault.Type = Communication.Hosting.FaultType.Authorization;    Logger.Info("Access Violation - " + ex.Message);         }
-                else if (ex is ArgumentException)       { fault.Type = Communication.Hosting.FaultType.BadRequest;       Logger.Info("Argument Exception - " + ex.Message);       }
-                else                                    { fault.Type = Communication.Hosting.FaultType.ApplicationError; Logger.Info("Unhandled Exception - " + ex.Message);       }
+                else if (ex is AccessViolationException){ fault.Type = Communication.Hosting.FaultType.Access;    Logger.Info("Access Violation - " + ex.Message);         }
+                else if (ex is ArgumentException)       { fault.Type = Communication.Hosting.FaultType.Argument;       Logger.Info("Argument Exception - " + ex.Message);       }
+                else                                    { fault.Type = Communication.Hosting.FaultType.Unhandled; Logger.Info("Unhandled Exception - " + ex.Message);       }
 
                 fault.Message    = ex.Message;
                 fault.StackTrace = ex.StackTrace;

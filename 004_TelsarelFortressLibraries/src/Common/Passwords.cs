@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using Telsarel.Fortress.Libraries.Entities.Security;
-using Telsarel.Fortress.Libraries.Entities.Security.Common;
 using Telsarel.Fortress.Libraries.Entities.Security.Enumerations;
 using Telsarel.Libraries.Encryption;
 using Telsarel.Libraries.Logging;

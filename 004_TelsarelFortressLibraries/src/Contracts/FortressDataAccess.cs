@@ -1,5 +1,4 @@
 using Telsarel.Communication.Hosting;
-using Telsarel.Fortress.Libraries.Credentials;
 using Telsarel.Libraries.Monitoring;
 using System;
 using System.Collections.Generic;
@@ -7,37 +6,17 @@ using System.Collections.Generic;
 using System.ServiceModel;
 
 using Telsarel.Fortress.Libraries.Entities.Security;
-using Telsarel.Fortress.Libraries.Entities.Communication;
-using Telsarel.Fortress.Libraries.Entities.Security.Audit;
-using Telsarel.Fortress.Libraries.Entities.Security.Subscription;
-using Telsarel.Fortress.Libraries.Entities.Security.ResourceDirect;
 
 using Telsarel.Fortress.Libraries.Entities.Enumerations;
+using BusinessEntityType = Telsarel.Fortress.Libraries.Entities.Security.BusinessEntityType;
+using MerchantType = Telsarel.Fortress.Libraries.Entities.Security.MerchantType;
+using OrganizationType = Telsarel.Fortress.Libraries.Entities.Security.OrganizationType;
+using Permission = Telsarel.Fortress.Libraries.Entities.Security.Permission;
+using TokenType = Telsarel.Fortress.Libraries.Entities.Security.TokenType;
 
 using Telsarel.Libraries.Collections;
 using System.Runtime.CompilerServices;
-using Telsarel.Fortress.Libraries.API;
-using Telsarel.Libraries.Core.Credential;
-using Telsarel.Libraries.Core.Secret;
-using Telsarel.Fortress.Libraries.Entities.FileSheet;
-using Telsarel.Fortress.Libraries.Entities.WatchDog;
-using Telsarel.Fortress.Libraries.Entities.Security.Request;
-using Telsarel.Fortress.Libraries.Entities.Security.BillingFee;
-using Telsarel.Fortress.Libraries.Entities.Security.TelecomOrder;
-using Telsarel.Fortress.Libraries.Entities.Security.Business;
-using Telsarel.Fortress.Libraries.Entities.Security.CMS;
-using Telsarel.Fortress.Libraries.Entities.Security.Request.VT4;
-using Telsarel.Fortress.Libraries.Entities.Security.Request.License;
-using Telsarel.Fortress.Libraries.Entities.Security.Request.Processing;
-using Telsarel.Fortress.Libraries.Entities.Security.Business.Charge;
-using Telsarel.Fortress.Libraries.Entities.Security.BIN;
 using System.Web;
-using Telsarel.Fortress.Libraries.Entities.Security.Lines;
-using Telsarel.Fortress.Libraries.Entities.Security.Service.Contract;
-using Telsarel.Fortress.Libraries.Entities.Security.Billing;
-using Telsarel.Fortress.Libraries.Entities.Security.Email;
-using Telsarel.Libraries.Core.Cache;
-using Telsarel.Fortress.Libraries.Entities.Security.GoDaddy;
 
 namespace Telsarel.Fortress.Libraries.Contracts
 {

@@ -7,8 +7,10 @@ using Telsarel.Fortress.Libraries.Entities.Security;
 using Telsarel.Libraries.Email;
 using Telsarel.Fortress.Libraries.Entities.Sso;
 using Telsarel.Fortress.Libraries.Entities.Enumerations;
+using MerchantType = Telsarel.Fortress.Libraries.Entities.Security.MerchantType;
+using OrganizationType = Telsarel.Fortress.Libraries.Entities.Security.OrganizationType;
+using Permission = Telsarel.Fortress.Libraries.Entities.Security.Permission;
 using Telsarel.Libraries.Collections;
-using Telsarel.Products.Libraries.Interfaces;
 using Telsarel.Fortress.Libraries.Entities.Security.Enumerations;
 using Telsarel.Fortress.Libraries.Entities;
 

@@ -4,6 +4,7 @@ using System.ServiceModel;
 using Telsarel.Communication.Hosting;
 using Telsarel.Fortress.Libraries.Entities.Vt4;
 using Telsarel.Fortress.Libraries.Entities.Security;
+using UserManifest = Telsarel.Fortress.Libraries.Entities.Vt4.UserManifest;
 
 namespace Telsarel.Fortress.Libraries.Contracts
 {

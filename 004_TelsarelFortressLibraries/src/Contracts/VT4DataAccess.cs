@@ -4,7 +4,6 @@ using Telsarel.Libraries.Monitoring;
 using Telsarel.Fortress.Libraries.Entities;
 using Telsarel.Fortress.Libraries.Entities.Vt4;
 using Telsarel.Libraries.Types;
-using Telsarel.Libraries.Core.Data;
 
 namespace Telsarel.Fortress.Libraries.Contracts
 {

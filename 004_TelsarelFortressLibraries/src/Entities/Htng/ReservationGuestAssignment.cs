@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 using Telsarel.Libraries.Mapping;
-using Telsarel.Libraries.Extensions;
 using System.ComponentModel.DataAnnotations;
 
 namespace Telsarel.Fortress.Libraries.Entities.Htng

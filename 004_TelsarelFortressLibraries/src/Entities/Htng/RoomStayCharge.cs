@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using Telsarel.Libraries.Mapping;
-using Telsarel.Libraries.Extensions;
 using System.ComponentModel.DataAnnotations;
 
 namespace Telsarel.Fortress.Libraries.Entities.Htng

@@ -28,9 +28,8 @@ namespace Telsarel.Fortress.Libraries.Entities.Payment
 
             s.Append(this.BeginRequest());
 
-            // Vendor is sent under the TranId key here, while VoidCall.BeginRequest sends Vendor
-            // under the Vendor key.
-            s.Append(Vendor.ToUtgString("&TranId="));
+            // TranId is sent under its own key, as SaleCall does.
+            s.Append(TranId.ToString().ToUtgString("&TranId="));
 
             s.Append(Authorization.ToUtgString("&Authorization="));
             s.Append(CardEntryMode.ToUtgString("&CardEntryMode="));

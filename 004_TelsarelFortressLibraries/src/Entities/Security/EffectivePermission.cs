@@ -1,7 +1,6 @@
 using System;
 using Telsarel.Fortress.Libraries.Entities.Security.Enumerations;
 using Telsarel.Libraries.Logging;
-using Telsarel.Libraries.Security.Authorization;
 
 namespace Telsarel.Fortress.Libraries.Entities.Security
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Telsarel.Fortress.Libraries.Entities.Attributes;
 using Telsarel.Libraries.Logging;
 
 namespace Telsarel.Fortress.Libraries.Entities.Security

@@ -3,7 +3,6 @@ using Telsarel.Fortress.Libraries.Entities.Security.Enumerations;
 using Telsarel.Products.Libraries.Contracts;
 using Telsarel.Libraries;
 using Telsarel.Libraries.Caching;
-using Telsarel.Libraries.Security.Authorization;
 
 namespace Telsarel.Fortress.Libraries.Entities.Security
 {

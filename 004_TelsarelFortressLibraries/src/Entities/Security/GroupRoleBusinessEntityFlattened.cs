@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Telsarel.Fortress.Libraries.Entities.Security
 {
-	using Libraries.Validation;
+	using Telsarel.Libraries.Validation;
 	using System.Runtime.Serialization;
 
 	/// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Telsarel.Libraries.Conversion;
 using Telsarel.Libraries.Settings;
 
 namespace Telsarel.Fortress.Libraries.Entities.Security
@@ -91,7 +90,7 @@ namespace Telsarel.Fortress.Libraries.Entities.Security
 		/// </summary>
 		public void Validate()
 		{
-			if (this.LifeSpanType == LifespanType.NotSet)
+			if (this.LifeSpanType == LifespanType.Undefined)
 			{
 				throw new ArgumentException("A valid lifespan type must be specified.");
 			}

@@ -1,6 +1,5 @@
 using Telsarel.Fortress.Libraries.Entities.Security.Enumerations;
 using Telsarel.Libraries.Caching;
-using Telsarel.Libraries.Security.Authorization;
 
 namespace Telsarel.Fortress.Libraries.Entities.Security
 {

@@ -131,7 +131,7 @@ namespace Telsarel.Fortress.Libraries.Entities.Security {
             }
 
             // Reads the organization's PasswordSettings JSON using this user's BusinessEntityId.
-            var security = dataAccess.retrieveBusinessEntitySettings(BusinessEntityId, (int)BusinessEntityType.Organization, "SecuritySettings", "PasswordSettings");
+            var security = dataAccess.retrieveBusinessEntitySettings(BusinessEntityId, (int)BusinessEntityTypeEnum.OrganizationUnit, "SecuritySettings", "PasswordSettings");
             var passwordSettings = JsonConvert.DeserializeObject<PasswordSettings>(security.Value);
 
             var passwordHistory = dataAccess.retrievePasswordHistory(this.Id);

@@ -3,7 +3,6 @@ using System;
 namespace Telsarel.Fortress.Libraries.Entities.Vt4
 {
 	using System.Runtime.Serialization;
-	using Telsarel.Libraries.Data;
 
 	/// <summary>
 	/// This class represents an item report

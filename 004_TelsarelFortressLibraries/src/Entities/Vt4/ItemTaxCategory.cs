@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Telsarel.Libraries.Data;
 
 namespace Telsarel.Fortress.Libraries.Entities.Vt4
 {

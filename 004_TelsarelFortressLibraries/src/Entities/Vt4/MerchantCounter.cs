@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using Telsarel.Libraries.Data;
 
 namespace Telsarel.Fortress.Libraries.Entities.Vt4
 {

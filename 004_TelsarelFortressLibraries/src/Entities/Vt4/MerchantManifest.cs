@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Telsarel.Libraries.Data;
 
 namespace Telsarel.Fortress.Libraries.Entities.Vt4
 {

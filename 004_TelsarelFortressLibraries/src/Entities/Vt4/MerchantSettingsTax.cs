@@ -1,7 +1,6 @@
 namespace Telsarel.Fortress.Libraries.Entities.Vt4
 {
 	using System.Runtime.Serialization;
-	using Telsarel.Libraries.Data;
 
 	/// <summary>
 	/// This class represents the tax portion of the merchant settings

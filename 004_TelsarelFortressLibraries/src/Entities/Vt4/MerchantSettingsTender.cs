@@ -4,7 +4,6 @@ namespace Telsarel.Fortress.Libraries.Entities.Vt4
 {
 	using System.Runtime.Serialization;
 	using Telsarel.Fortress.Libraries.Entities.Security;
-	using Telsarel.Libraries.Data;
 
 	/// <summary>
 	/// This class represents the tender portion of the merchant settings

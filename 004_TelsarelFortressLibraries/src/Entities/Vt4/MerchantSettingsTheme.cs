@@ -2,7 +2,6 @@ namespace Telsarel.Fortress.Libraries.Entities.Vt4
 {
 	using System.Runtime.Serialization;
 	using Telsarel.Fortress.Libraries.Entities.Security;
-	using Telsarel.Libraries.Data;
 
 	/// <summary>
 	/// This class represents the theme portion of the merchant settings

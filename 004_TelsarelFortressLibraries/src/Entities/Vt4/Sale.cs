@@ -4,7 +4,6 @@ using System.Collections.Generic;
 namespace Telsarel.Fortress.Libraries.Entities.Vt4
 {
 	using System.Runtime.Serialization;
-	using Telsarel.Libraries.Data;
 	using Telsarel.Libraries.Logging;
 
 	/// <summary>

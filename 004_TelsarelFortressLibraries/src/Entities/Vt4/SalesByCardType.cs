@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Telsarel.Fortress.Libraries.Database.Models.Fortress.Vt4;
 
 namespace Telsarel.Fortress.Libraries.Entities.Vt4
 {

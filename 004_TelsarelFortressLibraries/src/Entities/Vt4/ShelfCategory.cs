@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Telsarel.Fortress.Libraries.Business.Fortress.Vt4;
-using Telsarel.Fortress.Libraries.Database.Models.Fortress.Vt4;
 
 namespace Telsarel.Fortress.Libraries.Entities.Vt4
 {

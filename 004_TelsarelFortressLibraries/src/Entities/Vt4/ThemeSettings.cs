@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using Telsarel.Fortress.Libraries.Database.Models.Fortress.Vt4;
 
 namespace Telsarel.Fortress.Libraries.Entities.Vt4
 {
