@@ -11,6 +11,7 @@ using Telsarel.Fortress.Libraries.Entities.Enumerations;
 using Telsarel.Fortress.Libraries.Entities.Security;
 using Telsarel.Libraries.Logging;
 using Telsarel.Libraries.Security;
+using Permission = Telsarel.Libraries.Security.Permission;
 
 namespace Telsarel.Identity
 {
@@ -289,7 +290,7 @@ namespace Telsarel.Identity
                         // Ephemeral users have no username. Code downstream gets an empty string,
                         // not null.
                         BayonetOperationContext.Current.UserName = string.Empty;
-                        BayonetOperationContext.Current.UserType = (int) UserType.EphemeralUser;
+                        BayonetOperationContext.Current.UserType = (int) UserType.Ephemeral;
 
                         if (BayonetOperationContext.Current.Request.ShouldExtendAuth())
                         {
@@ -444,8 +445,7 @@ namespace Telsarel.Identity
                         bool isAuthorized;
                         switch (userType)
                         {
-                            case UserType.Unknown:
-                            case UserType.StandardUser:
+                            case UserType.Standard:
                             {
                                 isAuthorized = this.SecurityService.validateStandardUserOrganizationPermission(userId, businessEntityId, permissionKey, permissionLevel);
                                 if (!isAuthorized)
@@ -456,7 +456,7 @@ namespace Telsarel.Identity
                                 break;
                             }
 
-                            case UserType.EphemeralUser:
+                            case UserType.Ephemeral:
                             {
                                 isAuthorized = this.SecurityService.validateEphemeralUserOrganizationPermission(userId, businessEntityId, permissionKey, permissionLevel);
                                 if (!isAuthorized)

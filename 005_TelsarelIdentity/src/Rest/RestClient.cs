@@ -271,7 +271,7 @@ namespace Telsarel.Identity.Rest
                 }
 
                 Logger.Info("Validating VerifyUsername response.");
-                // Throws for locked, reset, first-time or invalid users; OtherSession passes so
+                // Throws for locked, reset, first-time or invalid users; AlreadyActive passes so
                 // LogIn can decide whether to replace the session.
                 ValidateUserStatus(response.Result);
 
@@ -285,7 +285,7 @@ namespace Telsarel.Identity.Rest
         }
 
         /// <summary>
-        /// Throws InvalidOperationException for every status except Valid and OtherSession; a
+        /// Throws InvalidOperationException for every status except Valid and AlreadyActive; a
         /// status not listed in the switch also passes silently.
         /// </summary>
         private void ValidateUserStatus(UserStatus userStatus)
@@ -307,29 +307,29 @@ namespace Telsarel.Identity.Rest
                         Logger.Info(message);
                         throw new InvalidOperationException(message);
 
-                    case UserStatus.FirstTimeLogin:
+                    case UserStatus.InitialUse:
                         message = "The user never logged in before.";
                         Logger.Info(message);
                         throw new InvalidOperationException(message);
 
-                    case UserStatus.PasswordTriesExceeded:
+                    case UserStatus.Locked:
                         message = "The user has been locked due to too many invalid login attempts.";
                         Logger.Info(message);
                         throw new InvalidOperationException(message);
 
-                    case UserStatus.PasswordReset:
+                    case UserStatus.Reset:
                         message = "The user's password was reset.";
                         Logger.Info(message);
                         throw new InvalidOperationException(message);
 
-                    case UserStatus.PasswordResetExpired:
+                    case UserStatus.Expired:
                         message = "The user's password was reset, and the temporary password has expired.";
                         Logger.Info(message);
                         throw new InvalidOperationException(message);
 
                     // Logged only, not thrown: the caller handles an existing session via the
                     // returned tokens.
-                    case UserStatus.OtherSession:
+                    case UserStatus.AlreadyActive:
                         message = "The user already has an active session on another workstation.";
                         Logger.Info(message);
                         break;

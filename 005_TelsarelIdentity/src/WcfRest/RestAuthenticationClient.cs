@@ -123,28 +123,28 @@ namespace Telsarel.Identity.WcfRest
                 var requestPath = UriHelpers.MergeRelativeUrlPaths(SsoApiBaseUri, USER_TOKENS_ENDPOINT, "?username=" + username.Trim());
 
                 Logger.Info("Sending request to path: {0}", requestPath);
-                var verifyUsernameResponse = Get<VerifyUsernameResponse>(requestPath);
+                var verifyUsernameResponse = Get<VerifyUsernameResponse>(requestPath, Guid.Empty, null);
 
                 // A null response is treated the same as an unknown user, so the caller cannot
                 // tell a missing reply from a missing account.
-                if (verifyUsernameResponse == null || verifyUsernameResponse.Result == UserStatus.InvalidUser)
+                if (verifyUsernameResponse == null || verifyUsernameResponse.Result == UserStatus.Invalid)
                 {
                     var message = "A user with the provided username was not found.";
                     Logger.Info(message);
                     throw new AuthenticationException(message);
                 }
 
-                // Statuses not listed here, including ActiveLogin and Undefined, fall through to
+                // Statuses not listed here, including AlreadyActive and Valid, fall through to
                 // the password step, so only these blocking statuses stop the login early.
                 switch (verifyUsernameResponse.Result)
                 {
-                    case UserStatus.ExpiredTempPassword:
+                    case UserStatus.Expired:
                         Logger.Info(EXPIRED_TEMP_PASSWORD_MESSAGE);
                         throw new AuthenticationException(EXPIRED_TEMP_PASSWORD_MESSAGE);
-                    case UserStatus.Initial:
+                    case UserStatus.InitialUse:
                         Logger.Info(INITIAL_USER_MESSAGE);
                         throw new AuthenticationException(INITIAL_USER_MESSAGE);
-                    case UserStatus.InvalidUser:
+                    case UserStatus.Invalid:
                         Logger.Info(INVALID_LOGIN_MESSAGE);
                         throw new AuthenticationException(INVALID_LOGIN_MESSAGE);
                     case UserStatus.Reset:
@@ -169,7 +169,7 @@ namespace Telsarel.Identity.WcfRest
 
                             int count = 0;
                             // Each pass either succeeds, throws, or leaves loggedIn false. If both
-                            // passes end up in ActiveLogin or the default case, the method returns
+                            // passes end up in AlreadyActive or the default case, the method returns
                             // without throwing and IsLoggedIn is unchanged, so callers should
                             // check IsLoggedIn.
                             while (!loggedIn && count < MAX_LOGIN_ATTEMPTS)
@@ -183,23 +183,23 @@ namespace Telsarel.Identity.WcfRest
                                     // overrideExistingSessions argument says, since that argument
                                     // is only logged. LogOut also clears AccessToken and
                                     // IsLoggedIn.
-                                    case UserStatus.ActiveLogin:
+                                    case UserStatus.AlreadyActive:
                                         {
                                             Logger.Info(ALREADY_ACTIVE_MESSAGE);
                                             LogOut(verifyPasswordResponse.SessionToken.Value);
                                             break;
                                         }
-                                    case UserStatus.ExpiredTempPassword:
+                                    case UserStatus.Expired:
                                         {
                                             Logger.Info(EXPIRED_TEMP_PASSWORD_MESSAGE);
                                             throw new AuthenticationException(EXPIRED_TEMP_PASSWORD_MESSAGE);
                                         }
-                                    case UserStatus.Initial:
+                                    case UserStatus.InitialUse:
                                         {
                                             Logger.Info(INITIAL_USER_MESSAGE);
                                             throw new AuthenticationException(INITIAL_USER_MESSAGE);
                                         }
-                                    case UserStatus.InvalidUser:
+                                    case UserStatus.Invalid:
                                         {
                                             Logger.Info(INVALID_LOGIN_MESSAGE);
                                             throw new AuthenticationException(INVALID_LOGIN_MESSAGE);
@@ -214,9 +214,9 @@ namespace Telsarel.Identity.WcfRest
                                             Logger.Info(LOCKED_USER_MESSAGE);
                                             throw new AuthenticationException(LOCKED_USER_MESSAGE);
                                         }
-                                    // Undefined is the success result here: the response carries
+                                    // Valid is the success result here: the response carries
                                     // the session token and auth code.
-                                    case UserStatus.Undefined:
+                                    case UserStatus.Valid:
                                         {
                                             // store sessionToken for logout
                                             _currentSessionToken = verifyPasswordResponse.SessionToken.Value;
@@ -394,7 +394,7 @@ namespace Telsarel.Identity.WcfRest
                 var requestPath = UriHelpers.MergeRelativeUrlPaths(SsoApiBaseUri, SESSION_TOKENS_ENDPOINT, sessionToken.ToString());
 
                 Logger.Info("Sending request to path: {0}", requestPath);
-                Delete(requestPath);
+                Delete(requestPath, Guid.Empty);
 
                 // Cleared only after Delete returns. If Delete throws, the client still reports
                 // being logged in.

@@ -5,7 +5,7 @@ using Telsarel.Fortress.Libraries.Entities.Enumerations;
 namespace Telsarel.Identity.WcfRest
 {
     /// <summary>
-    /// Both Guids are nullable. LogIn dereferences SessionToken on ActiveLogin and Undefined and
+    /// Both Guids are nullable. LogIn dereferences SessionToken on AlreadyActive and Valid and
     /// checks AuthenticationCode for null.
     /// </summary>
     public class VerifyPasswordResponse
