@@ -79,7 +79,7 @@ namespace Telsarel.Fortress.Libraries
                 {
                     BusinessEntity tempBE = _daLayer.retrieveBusinessEntity(businessEntityId);
                     // The setting value holds the theme as JSON; malformed JSON throws and ends up
-                    // as an ApplicationError fault.
+                    // as an Unhandled fault.
                     BusinessEntityTheme tempBusinessEntityTheme = Newtonsoft.Json.JsonConvert.DeserializeObject<BusinessEntityTheme>(tempBusinessEntitySettings.Value);
 
                     // The image URL is the entity's base image path followed by its GUID, so each
@@ -111,7 +111,7 @@ namespace Telsarel.Fortress.Libraries
             catch (Exception ex)
             {
                 // Maps exception types to fault types. The order matters: any subclass of
-                // ArgumentException, including ArgumentNullException, falls into BadRequest.
+                // ArgumentException, including ArgumentNullException, falls into Argument.
                 Communication.Hosting.ServiceFault fault = new Communication.Hosting.ServiceFault();
 
                 if (ex is AuthenticationException) { fault.Type = Communication.Hosting.FaultType.Authentication;  Logger.Info("Authentication Exception - " + ex.Message); }
