@@ -34,6 +34,14 @@ namespace Telsarel.Services.Welbetor.Libraries.FileUpload
             files = new List<UploadedLogFileInfo>();
         }
 
+        /// <summary>
+        /// Used by FromJson, which fills the fields from the JSON.
+        /// </summary>
+        [JsonConstructor]
+        private UploadedLogFileManifest()
+        {
+        }
+
         public UploadedLogFileInfo Find(string filename)
         {
             // Matches the exact name, case-sensitive; returns null when absent and the first entry
