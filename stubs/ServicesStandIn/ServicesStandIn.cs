@@ -1,7 +1,7 @@
 // Stand-in for the remote services the Welbetor agent installer calls (NOT the real services): the
 // Welbetor management API, the SSO API, the security API and the hash-signature API, all served by one
-// HttpListener on 127.0.0.1 under /welbetor/, /sso/, /security/ and /filesignature/, with downloads under
-// /files/. It answers from its own JSON data file (standin-data.json) and its own RSA master and signing
+// HttpListener on 127.0.0.1 under /welbetor/, /sso/, /security/ and /filesignature/ (and the account API
+// of 005 Rest.RestClient under /account), with downloads under /files/. It answers from its own JSON data file (standin-data.json) and its own RSA master and signing
 // keys, made at start. See "Stand-ins (stubs/)" in README.md.
 using System;
 using System.Collections.Generic;
@@ -38,6 +38,9 @@ namespace ServicesStandIn
         public string SsoUrl => BaseUrl + "sso/";
         public string SecurityUrl => BaseUrl + "security/";
         public string FileSignatureUrl => BaseUrl + "filesignature/";
+
+        /// <summary>The account API of 005 Rest.RestClient, which appends "/users/..." itself (so no trailing slash).</summary>
+        public string AccountUrl => BaseUrl + "account";
 
         /// <summary>The data as loaded, with placeholders filled and manifests signed; PUTs update it.</summary>
         public JObject Data { get; }
@@ -296,35 +299,12 @@ namespace ServicesStandIn
 
                 if (route == "usertokens" && method == "GET")
                 {
-                    var user = Items("users").FirstOrDefault(u => string.Equals((string)u["Username"], request.QueryString["username"], StringComparison.OrdinalIgnoreCase));
-                    return (200, new JObject { ["Result"] = user == null ? "InvalidUser" : (string)user["Status"] ?? "Undefined", ["UserId"] = user?["UserId"] ?? 0, ["Image"] = 0 });
+                    return (200, VerifyUsername(request.QueryString["username"]));
                 }
 
                 if (route == "authorizationtokens" && method == "POST")
                 {
-                    var verify = JObject.Parse(body);
-                    var user = Items("users").FirstOrDefault(u => (int)u["UserId"] == (int)verify["UserId"]);
-                    var password = verify["Password"] is JArray chars ? string.Concat(chars.Select(c => (string)c)) : (string)verify["Password"];
-                    if (user == null || password != (string)user["Password"])
-                    {
-                        return (200, new JObject { ["Result"] = "InvalidUser" });
-                    }
-
-                    if (((string)user["Status"] ?? "Undefined") != "Undefined")
-                    {
-                        return (200, new JObject { ["Result"] = user["Status"] });
-                    }
-
-                    if (_sessions.TryGetValue((int)user["UserId"], out var active))
-                    {
-                        return (200, new JObject { ["Result"] = "ActiveLogin", ["SessionToken"] = active.ToString() });
-                    }
-
-                    var session = Guid.NewGuid();
-                    var code = Guid.NewGuid();
-                    _sessions[(int)user["UserId"]] = session;
-                    _authCodes.Add(code);
-                    return (200, new JObject { ["Result"] = "Undefined", ["SessionToken"] = session.ToString(), ["AuthenticationCode"] = code.ToString() });
+                    return (200, VerifyPassword(JObject.Parse(body)));
                 }
 
                 if (path.Length == 3 && path[1] == "sessiontokens" && method == "DELETE")
@@ -335,6 +315,41 @@ namespace ServicesStandIn
                     }
 
                     return (200, null);
+                }
+
+                return (404, null);
+            }
+
+            if (service == "account" && method == "POST")
+            {
+                var posted = JObject.Parse(body);
+                switch (route)
+                {
+                    case "users/verifyusername":
+                        return (200, new JObject { ["userToken"] = VerifyUsername((string)posted["Username"]) });
+                    case "users/verifypassword":
+                        return (200, new JObject { ["authorizationToken"] = VerifyPassword(posted) });
+                    case "users/newsession":
+                        var userId = (int)posted["UserId"];
+                        return _sessions.TryGetValue(userId, out var current) && current.ToString() == (string)posted["SessionToken"]
+                            ? (200, new JObject { ["authorizationToken"] = NewSession(userId) })
+                            : (200, new JObject { ["authorizationToken"] = new JObject { ["Result"] = "Invalid" } });
+                    case "sessions":
+                        if (!Guid.TryParse((string)posted["AuthCode"], out var code) || !_authCodes.Remove(code))
+                        {
+                            return (401, null);
+                        }
+
+                        var token = Guid.NewGuid();
+                        _accessTokens.Add(token);
+                        return (200, new JObject { ["session"] = new JObject { ["AccessToken"] = token.ToString(), ["ClientId"] = posted["ClientId"], ["ExpiresAt"] = DateTime.UtcNow.AddHours(1) } });
+                    case "users/logout":
+                        foreach (var ended in _sessions.Where(x => x.Value.ToString() == (string)posted["SessionToken"]).ToList())
+                        {
+                            _sessions.Remove(ended.Key);
+                        }
+
+                        return (200, null);
                 }
 
                 return (404, null);
@@ -438,6 +453,44 @@ namespace ServicesStandIn
             }
 
             return method == "GET" || method == "PUT" ? (200, new JObject { ["task"] = task }) : (405, null);
+        }
+
+        // Result carries 004's UserStatus names (Valid, Invalid, Locked, AlreadyActive, ...).
+        private JObject VerifyUsername(string username)
+        {
+            var user = Items("users").FirstOrDefault(u => string.Equals((string)u["Username"], username, StringComparison.OrdinalIgnoreCase));
+            return new JObject { ["Result"] = user == null ? "Invalid" : (string)user["Status"] ?? "Valid", ["UserId"] = user?["UserId"] ?? 0, ["Image"] = 0 };
+        }
+
+        private JObject VerifyPassword(JObject verify)
+        {
+            var user = Items("users").FirstOrDefault(u => (int)u["UserId"] == (int)verify["UserId"]);
+            var password = verify["Password"] is JArray chars ? string.Concat(chars.Select(c => (string)c)) : (string)verify["Password"];
+            if (user == null || password != (string)user["Password"])
+            {
+                return new JObject { ["Result"] = "Invalid" };
+            }
+
+            if (((string)user["Status"] ?? "Valid") != "Valid")
+            {
+                return new JObject { ["Result"] = user["Status"] };
+            }
+
+            if (_sessions.TryGetValue((int)user["UserId"], out var active))
+            {
+                return new JObject { ["Result"] = "AlreadyActive", ["SessionToken"] = active.ToString() };
+            }
+
+            return NewSession((int)user["UserId"]);
+        }
+
+        private JObject NewSession(int userId)
+        {
+            var session = Guid.NewGuid();
+            var code = Guid.NewGuid();
+            _sessions[userId] = session;
+            _authCodes.Add(code);
+            return new JObject { ["Result"] = "Valid", ["SessionToken"] = session.ToString(), ["AuthenticationCode"] = code.ToString() };
         }
 
         private bool IsAuthorized(HttpListenerRequest request)
