@@ -202,20 +202,20 @@ namespace Telsarel.Tests.Installer
         }
 
         [Theory]
-        [InlineData(TaskStatus.Completed)]
-        [InlineData(TaskStatus.Failed)]
-        public void R6_upgrade_signs_in_with_user_and_password_and_reports_task_status_and_agent_version(TaskStatus status)
+        [InlineData(TaskStatus.Completed, 10, 10)]
+        [InlineData(TaskStatus.Failed, 300, 252)]
+        public void R6_upgrade_signs_in_with_user_and_password_and_reports_task_status_and_agent_version(TaskStatus status, int messageLength, int keptLength)
         {
             var runtime = NewRuntime();
             Assert.NotEqual(Guid.Empty, runtime.RuntimeApi.LogIn("installer", Password.ToCharArray()));
 
-            runtime.RuntimeApi.UpdateTaskStatus(1001, MachinePermanentId, 901, status, "upgrade " + status, "details");
+            runtime.RuntimeApi.UpdateTaskStatus(1001, MachinePermanentId, 901, status, new string('m', messageLength), "details");
             var version = FileHelper.GetFileVersion(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "agent.exe"));
             runtime.RuntimeApi.UpdateAgentVersion(1001, MachinePermanentId, version);
 
             var task = _standIn.Data["tasks"].Single(t => (int)t["Id"] == 901);
             Assert.Equal((int)status, (int)task["Status"]);
-            Assert.Equal("upgrade " + status, (string)task["ResultMessage"]);
+            Assert.Equal(new string('m', keptLength) + (keptLength < messageLength ? "..." : ""), (string)task["ResultMessage"]);
             Assert.Equal(version, (string)_standIn.Data["machines"].Single(m => (int)m["Id"] == 301)["AgentVersion"]);
         }
 

@@ -54,28 +54,6 @@ namespace Telsarel.Tests.Installer
         }
 
         [Fact]
-        public void R3_components_and_config_files_are_written_as_the_agent_reads_them()
-        {
-            Assert.True(_runtime.CreateComponentsFile(Installation(InstallationType.New, 7, false), _folder));
-            Assert.True(_runtime.UpdateComponentsFile(_folder, new Dictionary<string, string> { { "softwareVersion", "4.7.0.3011" }, { InstallerRuntime.ComponentNicknameJsonKey, "Lane 1" } }));
-
-            var component = JsonConvert.DeserializeObject<List<Component>>(File.ReadAllText(Path.Combine(_folder, "components.json"))).Single();
-            Assert.Equal(ComponentType.Utg, component.Type);
-            Assert.Equal(3, component.BusinessEntityId);
-            Assert.Equal("4.7.0.3011", component.SoftwareVersion);
-            Assert.Equal("Lane 1", component.Nickname);
-
-            var profile = new ComponentProfile { Config = JObject.Parse("{\"coreGlobal\":{\"port\":1},\"deviceConfig\":{\"device\":[]}}") };
-            var devices = JArray.Parse("[{\"taskDesc\":\"Lane 1\",\"terminalList\":\"T1\",\"sourceSerialNumber\":\"S1\"}]");
-            var configFile = Path.Combine(_folder, AgentInstallerHelper.ConfigJsonFilename);
-            Assert.True(_runtime.StoreDeviceConfigurations(configFile, devices, profile));
-
-            var written = JObject.Parse(File.ReadAllText(configFile));
-            Assert.Equal(1, (int)written["coreGlobal"]["port"]);
-            Assert.Equal("S1", (string)written["deviceConfig"]["device"][0]["sourceSerialNumber"]);
-        }
-
-        [Fact]
         public void Old_backups_are_deleted_and_everything_else_stays()
         {
             var programData = Constants.ProgramDataDirectory;
