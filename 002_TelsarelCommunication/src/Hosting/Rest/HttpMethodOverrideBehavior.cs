@@ -1,4 +1,3 @@
-using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
@@ -7,11 +6,13 @@ namespace Telsarel.Communication.Hosting.Rest
 {
     /// <summary>
     /// Lets a client send any verb as a POST: the verb in the X-HTTP-Method-Override header replaces
-    /// POST before the operation is selected.
+    /// POST before the endpoint's operation selector (the web one) picks the operation.
     /// </summary>
-    public class HttpMethodOverrideBehavior : IEndpointBehavior, IDispatchMessageInspector
+    public class HttpMethodOverrideBehavior : IEndpointBehavior, IDispatchOperationSelector
     {
         public const string HttpMethodOverrideHeader = "X-HTTP-Method-Override";
+
+        private IDispatchOperationSelector _innerSelector;
 
         public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters)
         {
@@ -23,17 +24,18 @@ namespace Telsarel.Communication.Hosting.Rest
 
         public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
         {
-            endpointDispatcher.DispatchRuntime.MessageInspectors.Add(this);
+            _innerSelector = endpointDispatcher.DispatchRuntime.OperationSelector;
+            endpointDispatcher.DispatchRuntime.OperationSelector = this;
         }
 
         public void Validate(ServiceEndpoint endpoint)
         {
         }
 
-        public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
+        public string SelectOperation(ref Message message)
         {
             object property;
-            if (request.Properties.TryGetValue(HttpRequestMessageProperty.Name, out property))
+            if (message.Properties.TryGetValue(HttpRequestMessageProperty.Name, out property))
             {
                 var httpRequest = (HttpRequestMessageProperty)property;
                 var verb = httpRequest.Headers[HttpMethodOverrideHeader];
@@ -45,11 +47,7 @@ namespace Telsarel.Communication.Hosting.Rest
                 }
             }
 
-            return null;
-        }
-
-        public void BeforeSendReply(ref Message reply, object correlationState)
-        {
+            return _innerSelector.SelectOperation(ref message);
         }
     }
 }

@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Runtime.Serialization.Json;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Web;
 using System.Text;
+using System.Xml;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -25,12 +27,14 @@ namespace Telsarel.Communication.Hosting.Rest
         private const string UriTemplateMatchResultsPropertyName = "UriTemplateMatchResults";
 
         private readonly OperationDescription _operation;
+        private readonly ServiceEndpoint _endpoint;
         private readonly bool _isRequest;
         private readonly QueryStringConverter _queryStringConverter = new QueryStringConverter();
 
         public NewtonsoftJsonDispatchFormatter(OperationDescription operation, ServiceEndpoint endpoint, bool isRequest)
         {
             _operation = operation;
+            _endpoint = endpoint;
             _isRequest = isRequest;
         }
 
@@ -43,9 +47,7 @@ namespace Telsarel.Communication.Hosting.Rest
 
             var parts = _operation.Messages[0].Body.Parts;
 
-            object match;
-            message.Properties.TryGetValue(UriTemplateMatchResultsPropertyName, out match);
-            var boundVariables = (match as UriTemplateMatch)?.BoundVariables;
+            var boundVariables = MatchUriTemplate(message)?.BoundVariables;
 
             var bodyParts = new List<int>();
             for (int i = 0; i < parts.Count; i++)
@@ -103,13 +105,36 @@ namespace Telsarel.Communication.Hosting.Rest
                 [GetEnvelopeName(reply.Body.ReturnValue.Type)] = result == null ? JValue.CreateNull() : JToken.FromObject(result)
             };
 
-            var message = Message.CreateMessage(messageVersion, reply.Action, new RawBodyWriter(Encoding.UTF8.GetBytes(envelope.ToString(Formatting.None))));
-            message.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Raw));
-            if (WebOperationContext.Current != null)
-            {
-                WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
-            }
+            // The text goes back through the JSON reader, so the web encoder writes it as a JSON body.
+            var body = JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(envelope.ToString(Newtonsoft.Json.Formatting.None)), XmlDictionaryReaderQuotas.Max);
+            var message = Message.CreateMessage(messageVersion, reply.Action, body);
+            message.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
+            var httpResponse = new HttpResponseMessageProperty();
+            httpResponse.Headers[HttpResponseHeader.ContentType] = "application/json; charset=utf-8";
+            message.Properties.Add(HttpResponseMessageProperty.Name, httpResponse);
             return message;
+        }
+
+        /// <summary>
+        /// The web operation selector leaves its match in the message properties; where it does not
+        /// (Mono's), the operation's UriTemplate is matched against the request address here.
+        /// </summary>
+        private UriTemplateMatch MatchUriTemplate(Message message)
+        {
+            object match;
+            if (message.Properties.TryGetValue(UriTemplateMatchResultsPropertyName, out match))
+            {
+                return match as UriTemplateMatch;
+            }
+
+            var template = _operation.Behaviors.Find<WebGetAttribute>()?.UriTemplate ?? _operation.Behaviors.Find<WebInvokeAttribute>()?.UriTemplate;
+            var address = message.Headers.To ?? message.Properties.Via;
+            if (template == null || address == null || _endpoint == null)
+            {
+                return null;
+            }
+
+            return new UriTemplate(template).Match(_endpoint.Address.Uri, address);
         }
 
         /// <summary>

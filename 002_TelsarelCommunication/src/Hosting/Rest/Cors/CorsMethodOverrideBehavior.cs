@@ -10,11 +10,13 @@ namespace Telsarel.Communication.Hosting.Rest.Cors
     /// is replaced by the requested one, so it reaches the operation the real request will call,
     /// where CorsOptionsRequestInvoker answers it without running the operation.
     /// </summary>
-    public class CorsMethodOverrideBehavior : IEndpointBehavior, IDispatchMessageInspector
+    public class CorsMethodOverrideBehavior : IEndpointBehavior, IDispatchOperationSelector
     {
         public const string OriginHeader = "Origin";
         public const string RequestMethodHeader = "Access-Control-Request-Method";
         public const string RequestHeadersHeader = "Access-Control-Request-Headers";
+
+        private IDispatchOperationSelector _innerSelector;
 
         /// <summary>
         /// True when the request of the current operation context is a CORS pre-flight. The verb may
@@ -47,17 +49,18 @@ namespace Telsarel.Communication.Hosting.Rest.Cors
 
         public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
         {
-            endpointDispatcher.DispatchRuntime.MessageInspectors.Add(this);
+            _innerSelector = endpointDispatcher.DispatchRuntime.OperationSelector;
+            endpointDispatcher.DispatchRuntime.OperationSelector = this;
         }
 
         public void Validate(ServiceEndpoint endpoint)
         {
         }
 
-        public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
+        public string SelectOperation(ref Message message)
         {
             object property;
-            if (request.Properties.TryGetValue(HttpRequestMessageProperty.Name, out property))
+            if (message.Properties.TryGetValue(HttpRequestMessageProperty.Name, out property))
             {
                 var httpRequest = (HttpRequestMessageProperty)property;
                 if (httpRequest.Method == "OPTIONS" && IsPreflight(httpRequest))
@@ -66,11 +69,7 @@ namespace Telsarel.Communication.Hosting.Rest.Cors
                 }
             }
 
-            return null;
-        }
-
-        public void BeforeSendReply(ref Message reply, object correlationState)
-        {
+            return _innerSelector.SelectOperation(ref message);
         }
     }
 }
