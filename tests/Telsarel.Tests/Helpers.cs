@@ -11,8 +11,26 @@ using Xunit;
 // Settings, the log4net repository and the call context are process-wide, so tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
+}
+
 namespace Telsarel.Tests
 {
+    internal static class TestSetup
+    {
+        // Mono loads appSettings lazily and without a lock: load it once before any test starts threads. In a test
+        // AppDomain, Mono's System.Web looks up its encoder in web config and so hides appSettings: set the encoder here.
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void LoadAppSettings()
+        {
+            System.Configuration.ConfigurationManager.AppSettings.Get(0);
+            System.Web.Util.HttpEncoder.Current = new System.Web.Util.HttpEncoder();
+        }
+    }
+
     /// <summary>Test helper: an HTTP server on 127.0.0.1 (free port) that records requests and answers with the handler's reply.</summary>
     public sealed class LoopbackHttpServer : IDisposable
     {
