@@ -17,7 +17,7 @@ namespace Telsarel.Libraries.Security
         public Permission CreatePermission(string permissionKey, string permissionLevel)
         {
 
-            if (!string.IsNullOrWhiteSpace(permissionKey) && !string.IsNullOrWhiteSpace(permissionLevel))
+            if (string.IsNullOrWhiteSpace(permissionKey) || string.IsNullOrWhiteSpace(permissionLevel))
             {
                 throw new InvalidOperationException("Both permissionKey and permissionLevel must be non-whitespace strings.");
             }

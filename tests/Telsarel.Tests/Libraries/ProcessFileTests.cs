@@ -15,8 +15,8 @@ namespace Telsarel.Tests.Libraries
         public void Dispose() { FileHelper.DeleteDirectory(_root); }
 
         [Theory]
-        [InlineData("/bin/sh", "-c \"exit 0\"", 0, true)]
-        [InlineData("/bin/sh", "-c \"echo out; echo err >&2; exit 3\"", 0, false)]
+        [InlineData("/bin/sh", "-c \"exit 0\"", 5, true)]
+        [InlineData("/bin/sh", "-c \"echo out; echo err >&2; exit 3\"", 5, false)]
         [InlineData("/bin/sh", "-c \"sleep 10\"", 1, false)]
         [InlineData("/no/such/program", null, 0, false)]
         public void RunAndWaitForExit_reports_success_only_for_exit_code_zero(string program, string args, int timeoutSeconds, bool expected)
