@@ -5,7 +5,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
-using System.Threading.Tasks;
 using Xunit;
 
 // Settings, the log4net repository and the call context are process-wide, so tests run one at a time.
@@ -28,6 +27,17 @@ namespace Telsarel.Tests
         {
             System.Configuration.ConfigurationManager.AppSettings.Get(0);
             System.Web.Util.HttpEncoder.Current = new System.Web.Util.HttpEncoder();
+            // Once AngleSharp (HtmlSanitizer) registers the code-page provider, Encoding.GetEncoding(0) calls kernel32,
+            // which fails on Mono (log4net's FileAppender asks for it): answer code page 0 first.
+            if (Type.GetType("Mono.Runtime") != null) { System.Text.Encoding.RegisterProvider(new AnsiCodePage(System.Text.Encoding.Default)); }
+        }
+
+        private sealed class AnsiCodePage : System.Text.EncodingProvider
+        {
+            private readonly System.Text.Encoding _ansi;
+            public AnsiCodePage(System.Text.Encoding ansi) { _ansi = ansi; }
+            public override System.Text.Encoding GetEncoding(int codepage) => codepage == 0 ? _ansi : null;
+            public override System.Text.Encoding GetEncoding(string name) => null;
         }
     }
 
@@ -45,7 +55,7 @@ namespace Telsarel.Tests
             Url = $"http://127.0.0.1:{FreePort()}/";
             _listener.Prefixes.Add(Url);
             _listener.Start();
-            Task.Run(() =>
+            new System.Threading.Thread(() =>
             {
                 while (_listener.IsListening)
                 {
@@ -56,11 +66,12 @@ namespace Telsarel.Tests
                     var (status, body) = handler(req);
                     var bytes = System.Text.Encoding.UTF8.GetBytes(body ?? "");
                     ctx.Response.StatusCode = status;
+                    ctx.Response.KeepAlive = false;
                     ctx.Response.ContentLength64 = bytes.Length;
                     ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
                     ctx.Response.Close();
                 }
-            });
+            }) { IsBackground = true }.Start();
         }
 
         public static int FreePort()
