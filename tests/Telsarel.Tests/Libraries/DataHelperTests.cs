@@ -156,6 +156,9 @@ namespace Telsarel.Tests.Libraries
             Assert.True(DateTime.UtcNow.SubtractMinutes(2).HasElapsed(1.0));
             Assert.False(DateTime.UtcNow.HasElapsed(60));
             Assert.Equal(new DateTime(2024, 1, 1), new DateTime(2024, 3, 1).SubtractMonths(2));
+            // ToPacific uses the Windows id "Pacific Standard Time", which Mono on Linux does not know.
+            var pacific = Type.GetType("Mono.Runtime") != null ? "America/Los_Angeles" : DateTimeExtensions.PACIFIC_STANDARD_TIME_NAME;
+            Assert.Equal(new DateTime(2024, 1, 15, 12, 0, 0), new DateTime(2024, 1, 15, 20, 0, 0, DateTimeKind.Utc).ToTimeZone(pacific));
         }
     }
 }
