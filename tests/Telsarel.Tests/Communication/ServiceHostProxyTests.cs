@@ -111,10 +111,11 @@ namespace Telsarel.Tests.Communication
         [Fact]
         public void Health_status_covers_the_connected_service()
         {
+            // The status covers every proxy type of the process; other tests' proxies may be closed by now.
             var status = new HealthStatusService().GetHealthStatus();
 
-            Assert.NotNull(status);
-            Assert.True(status.IsFunctional);
+            var greeterStatus = Assert.Single(status.StatusPerComponent.Where(c => c.Key.StartsWith(nameof(IGreeter) + "ClientProxy")).SelectMany(c => c.Value));
+            Assert.True(greeterStatus.IsFunctional);
         }
     }
 }
