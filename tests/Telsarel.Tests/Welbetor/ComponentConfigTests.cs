@@ -30,6 +30,23 @@ namespace Telsarel.Tests.Welbetor
             Assert.Null(component.MergeComponentConfig("{\"coreGlobal\":{}}", Schema));
         }
 
+        [Fact]
+        public void W3_config_is_protected_and_unprotected_with_the_service_key()
+        {
+            using (TestKeyContainer.Fixed())
+            {
+                var component = new ComponentConfig { Config = ProfileConfig };
+
+                component.Protect("telsarel-test-fixed");
+                Assert.True(component.IsProtected);
+                Assert.DoesNotContain("coreGlobal", (string)component.Config);
+
+                component.Unprotect("telsarel-test-fixed");
+                Assert.False(component.IsProtected);
+                Assert.Equal("front", (string)JObject.Parse((string)component.Config)["coreGlobal"]["name"]);
+            }
+        }
+
         [Theory]
         [InlineData("{\"coreGlobal\":{\"port\":\"65000\"}}", true, "")]
         [InlineData("{\"coreGlobal\":{\"port\":\"many\"}}", false, "IntegerExpected")]

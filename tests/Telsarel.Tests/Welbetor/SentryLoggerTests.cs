@@ -23,7 +23,11 @@ namespace Telsarel.Tests.Welbetor
                 o.Dsn = "https://public@127.0.0.1/1";
                 o.SetBeforeSend((e, hint) =>
                 {
-                    lock (sent) { sent.Add((e, hint)); }
+                    // Only this test's reports: other tests' background threads may report to Sentry meanwhile.
+                    if (e.Exception?.Message == "boom" || (e.Message?.Message ?? "").StartsWith("second") || (e.Message?.Message ?? "").StartsWith("dropped"))
+                    {
+                        lock (sent) { sent.Add((e, hint)); }
+                    }
                     return null;
                 });
             }))
