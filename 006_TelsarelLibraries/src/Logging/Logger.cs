@@ -419,6 +419,9 @@ namespace Telsarel.Libraries.Logging
             }
         }
 
+        /// <summary>
+        /// Closes the files of the file appenders in this logger's repository.
+        /// </summary>
         public void CloseFile()
         {
             foreach (var appender in _logger.Logger.Repository.GetAppenders().OfType<log4net.Appender.FileAppender>())

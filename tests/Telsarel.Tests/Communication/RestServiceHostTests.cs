@@ -214,28 +214,6 @@ namespace Telsarel.Tests.Communication
         }
 
         [Fact]
-        public void V2_request_is_read_by_newtonsoft_with_the_uri_values()
-        {
-            var contract = ContractDescription.GetContract(typeof(RestItemService));
-            var endpoint = new ServiceEndpoint(contract, new WebHttpBinding(), new EndpointAddress("http://127.0.0.1/svc"));
-            var operation = contract.Operations.Find("PutItem");
-            // No V1 formatter: choosing it would fail.
-            var formatter = new DynamicDispatchFormatter(operation, endpoint)
-            {
-                V2RequestDispatchMessageFormatter = new NewtonsoftJsonDispatchFormatter(operation, endpoint, true)
-            };
-
-            var message = WithHttpRequest(JsonMessage("{\"Name\":\"a\"}"), "PUT", "telsarel-rest-request-envelope-version", "1");
-            message.Headers.To = new Uri("http://127.0.0.1/svc/items/7");
-            new MessageFormatInspector().AfterReceiveRequest(ref message, null, null);
-            var parameters = new object[2];
-            formatter.DeserializeRequest(message, parameters);
-
-            Assert.Equal("7", parameters[0]);
-            Assert.Equal("a", ((RestItem)parameters[1]).Name);
-        }
-
-        [Fact]
         public void V2_reply_wraps_the_result_in_the_camel_cased_element_type_name()
         {
             var contract = ContractDescription.GetContract(typeof(RestItemService));

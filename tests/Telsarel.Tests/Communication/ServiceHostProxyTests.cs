@@ -26,9 +26,12 @@ namespace Telsarel.Tests.Communication
     {
         public static readonly Guid KnownToken = new Guid("6d1c35e2-52c4-4a8e-9d0b-0f6a1b2c3d4e");
 
+        public static int Calls;
+
         [Authentication(nameof(IsCallerKnown))]
         public string Greet(string name)
         {
+            Interlocked.Increment(ref Calls);
             return "Hello " + name;
         }
 
@@ -95,6 +98,18 @@ namespace Telsarel.Tests.Communication
             BayonetOperationContext.SetRequestAuthenticationToken(Guid.NewGuid());
             var refused = Assert.Throws<FaultException<ServiceFault>>(() => _hosted.Greeter.Greet("Bob"));
             Assert.Equal(FaultType.Authentication, refused.Detail.Type);
+        }
+
+        [Fact]
+        public void Proxy_answers_a_repeated_cacheable_call_from_the_cache()
+        {
+            // Bayonet:CacheTimeout:IGreeter.Greet is set in App.config.
+            BayonetOperationContext.SetRequestAuthenticationToken(Greeter.KnownToken);
+            var calls = Greeter.Calls;
+
+            Assert.Equal("Hello Cy", _hosted.Greeter.Greet("Cy"));
+            Assert.Equal("Hello Cy", _hosted.Greeter.Greet("Cy"));
+            Assert.Equal(calls + 1, Greeter.Calls);
         }
 
         [Fact]

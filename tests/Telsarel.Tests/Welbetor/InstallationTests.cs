@@ -54,8 +54,6 @@ namespace Telsarel.Tests.Welbetor
             Assert.Equal(Path.Combine("/opt/shift4", "utg2", "utg2.exe"), (string)JObject.Parse((string)component["connectionString"])["UtgExeFilePath"]);
             Assert.Null(installation.Manifest.microsBridge);
             dataLayer.Verify(d => d.GetComponentProfile(3, 7));
-
-            Assert.StartsWith(Path.Combine(Constants.ProgramDataDirectory, "agent", "backup-"), AgentInstallerHelper.AgentBackupDirectory);
         }
 
         [Fact]

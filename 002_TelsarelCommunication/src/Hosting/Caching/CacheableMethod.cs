@@ -12,10 +12,6 @@ namespace Telsarel.Communication.Hosting.Caching
     {
         public const string CACHE_TIMEOUT_SETTING_NAME_PREFIX = Settings.BAYONET_SETTING_PREFIX + "CacheTimeout:";
 
-        public Type ServiceContract { get; set; }
-
-        public string MethodName { get; set; }
-
         public int CacheTimeout { get; set; }
 
         /// <summary>
@@ -25,12 +21,7 @@ namespace Telsarel.Communication.Hosting.Caching
         {
             int cacheTimeout;
             var setting = ConfigurationManager.AppSettings[CACHE_TIMEOUT_SETTING_NAME_PREFIX + serviceInterface.Name + "." + methodName];
-            if (!int.TryParse(setting, out cacheTimeout))
-            {
-                return null;
-            }
-
-            return new CacheableMethod { ServiceContract = serviceInterface, MethodName = methodName, CacheTimeout = cacheTimeout };
+            return int.TryParse(setting, out cacheTimeout) ? new CacheableMethod { CacheTimeout = cacheTimeout } : null;
         }
     }
 }
