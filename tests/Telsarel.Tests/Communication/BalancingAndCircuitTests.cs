@@ -67,7 +67,7 @@ namespace Telsarel.Tests.Communication
         private static RequestorEndpoint StartRequestor()
         {
             SigningCertificate.Install();
-            var requestor = new RequestorEndpoint("127.0.0.1", SigningCertificate.FreePort(), new List<string> { "ECHO_CLIENT" }, "echo client");
+            var requestor = new RequestorEndpoint("127.0.0.1", LoopbackHttpServer.FreePort().ToString(), new List<string> { "ECHO_CLIENT" }, "echo client");
             requestor.Listen();
             return requestor;
         }

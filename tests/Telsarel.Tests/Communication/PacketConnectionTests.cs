@@ -13,7 +13,7 @@ namespace Telsarel.Tests.Communication
         public async Task Requestor_and_responder_exchange_request_and_response_over_encrypted_tcp()
         {
             SigningCertificate.Install();
-            var port = SigningCertificate.FreePort();
+            var port = LoopbackHttpServer.FreePort().ToString();
             var requestor = new RequestorEndpoint("127.0.0.1", port, new List<string> { "PING" }, "test requestor");
             var connected = new ManualResetEventSlim();
             requestor.ProxyConnected += (s, a) => connected.Set();

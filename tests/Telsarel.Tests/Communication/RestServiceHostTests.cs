@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
-using System.Net.Sockets;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -46,15 +45,6 @@ namespace Telsarel.Tests.Communication
 
     public class RestServiceHostTests
     {
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         private static HttpWebResponse Send(HttpWebRequest request)
         {
             try
@@ -95,8 +85,8 @@ namespace Telsarel.Tests.Communication
         public void Host_answers_overridden_put_gzipped_with_cors_headers_preflight_and_health()
         {
             SigningCertificate.Install();
-            var port = FreePort();
-            var host = new RestServiceHost<RestItemService>("127.0.0.1", port, internalListeningPort: FreePort().ToString());
+            var port = LoopbackHttpServer.FreePort();
+            var host = new RestServiceHost<RestItemService>("127.0.0.1", port, internalListeningPort: LoopbackHttpServer.FreePort().ToString());
             host.Open();
             try
             {

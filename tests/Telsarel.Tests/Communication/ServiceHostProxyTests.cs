@@ -59,7 +59,7 @@ namespace Telsarel.Tests.Communication
         public GreeterHostFixture()
         {
             SigningCertificate.Install();
-            var port = SigningCertificate.FreePort();
+            var port = LoopbackHttpServer.FreePort().ToString();
             Requestor = new RequestorEndpoint("127.0.0.1", port, new List<string> { "GREETER_CLIENT" }, "greeter client");
             var connected = new ManualResetEventSlim();
             Requestor.ProxyConnected += (s, a) => connected.Set();

@@ -17,7 +17,7 @@ namespace Telsarel.Tests.Communication
             GivePacificTimeZoneItsWindowsId();
             // A program configures log4net at start; unconfigured, log4net drops every event.
             ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository()).Configured = true;
-            var port = SigningCertificate.FreePort();
+            var port = LoopbackHttpServer.FreePort().ToString();
             var telemetry = TelemetryService.Instance;
             telemetry.Address = "127.0.0.1";
             telemetry.Port = port;

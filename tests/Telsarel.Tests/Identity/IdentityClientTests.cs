@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Security.Authentication;
 using System.ServiceModel;
@@ -167,9 +168,11 @@ namespace Telsarel.Tests.Identity
         public FortressHostFixture()
         {
             SigningCertificate.Install();
-            var port = SigningCertificate.FreePort();
+            var port = LoopbackHttpServer.FreePort().ToString();
             var messageTypes = new List<string>(Configuration.RequiredRequestorMessageTypes) { nameof(ICashDrawer) };
             var requestor = new RequestorEndpoint("127.0.0.1", port, messageTypes, "Telsarel.Identity Requestor");
+            var connected = new ConcurrentDictionary<string, bool>();
+            requestor.ProxyConnected += (s, a) => connected[a.HandledMessageType] = true;
             requestor.Listen(Configuration.CHECK_INTERVAL_MILLISECONDS);
             Configuration.Requestor = requestor;
 
@@ -181,7 +184,8 @@ namespace Telsarel.Tests.Identity
             _security.Open();
             _cashDrawer.Open();
             // The clients wait up to Configuration.MAX_WAIT_TIME themselves; the key exchange may take longer under Mono.
-            SpinWait.SpinUntil(() => messageTypes.TrueForAll(requestor.CanSend), 30000);
+            // Waits on the connect events: CanSend reads the balancers without their lock while the hosts connect.
+            SpinWait.SpinUntil(() => messageTypes.TrueForAll(connected.ContainsKey), 30000);
             CashDrawer = new ServiceProxyFactory(requestor).CreateProxy<ICashDrawer>();
         }
 

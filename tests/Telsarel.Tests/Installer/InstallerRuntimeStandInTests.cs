@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Authentication;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -27,10 +25,7 @@ namespace Telsarel.Tests.Installer
 
         public StandInFixture()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            var port = LoopbackHttpServer.FreePort();
             StandIn = new ServicesStandIn.ServicesStandIn(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "standin-data.json"), port, AppDomain.CurrentDomain.BaseDirectory, InstallRoot);
             StandIn.Start();
         }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -15,10 +14,7 @@ namespace Telsarel.Tests.Welbetor
         [Fact]
         public void W5_lambda_api_sends_the_api_key_and_reads_bare_answers()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var baseUrl = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-            probe.Stop();
+            var baseUrl = $"http://127.0.0.1:{LoopbackHttpServer.FreePort()}/";
 
             var requests = new List<string>();
             using (var listener = new HttpListener())

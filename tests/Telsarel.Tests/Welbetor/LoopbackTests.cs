@@ -1,4 +1,3 @@
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Telsarel.Services.Welbetor.Libraries.Entities.Launcher;
@@ -12,10 +11,7 @@ namespace Telsarel.Tests.Welbetor
         [Fact]
         public void W7_listener_answers_a_client_request_over_loopback()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            var port = LoopbackHttpServer.FreePort();
 
             var listener = new ServerListener(data =>
             {
