@@ -33,15 +33,15 @@ namespace Telsarel.Tests.Welbetor
         [Fact]
         public void W3_config_is_protected_and_unprotected_with_the_service_key()
         {
-            using (TestKeyContainer.Fixed())
+            using (var container = new TestKeyContainer("telsarel-test-component-config", TestKeyContainer.FixedKeyXml))
             {
                 var component = new ComponentConfig { Config = ProfileConfig };
 
-                component.Protect("telsarel-test-fixed");
+                component.Protect(container.Name);
                 Assert.True(component.IsProtected);
                 Assert.DoesNotContain("coreGlobal", (string)component.Config);
 
-                component.Unprotect("telsarel-test-fixed");
+                component.Unprotect(container.Name);
                 Assert.False(component.IsProtected);
                 Assert.Equal("front", (string)JObject.Parse((string)component.Config)["coreGlobal"]["name"]);
             }
